@@ -1,0 +1,435 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+using System.Runtime.InteropServices;
+using PriviNix.RadarUpdateTools.Radar;
+using System.Timers;
+using PriviNix.RadarUpdateTools.Protocols;
+using log4net;
+
+namespace PriviNix.RadarUpdateTools.Can
+{
+    class RadarRecvDataThreadCAN
+    {
+        
+        private CanInterface interfacePhy = null;
+        private byte[] buf = new byte[1024]; //CAN 一次接收最多1024
+        private Thread myThreadReceive = null;
+        private TargetFlag targetFlag = new TargetFlag();
+        private List<TargetInfo> list = global::RadarUpdateTools.Global.GetInstace().GetRadarTargetComm().radarTargetList;
+        private Dictionary<int, int> dictTargetInfo = new Dictionary<int, int>();
+        private Dictionary<int, int> dictTargetInfoNew = new Dictionary<int, int>();
+        private ILog c_ilgLog = LogManager.GetLogger(typeof(RadarRecvDataThreadCAN));
+        private String radarType;
+
+        object BytesToStruct(byte[] buf, int len, Type structType)
+        {
+            IntPtr ptr = Marshal.AllocHGlobal(len);
+            try
+            {
+                Marshal.Copy(buf, 0, ptr, len);
+                return Marshal.PtrToStructure(ptr, structType);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
+        }
+               
+        // 初始化CAN接口和雷达类型
+        public void InitRadarRecvData(CanInterface canInter, string radarType)
+        {
+            interfacePhy = canInter;
+            this.radarType = radarType;
+        }
+
+        // 启动定时器
+        void startTimer(System.Timers.Timer timer)
+        {
+            timer.Interval = 1000; // 1s
+            timer.Enabled = true;
+            timer.Elapsed += new ElapsedEventHandler(checkOvettime);
+            // 是否重复计时器
+            timer.AutoReset = true;
+            c_ilgLog.Info("start timer");
+        }      
+       
+        /// <summary>
+        /// 检查超时
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        void checkOvettime(object sender, ElapsedEventArgs e)
+        {
+            try
+            {
+                dictTargetInfoNew = new Dictionary<int, int>();
+            }
+            catch (Exception ee)
+            {
+                c_ilgLog.Error(ee.ToString());
+            }
+
+        }      
+
+        // 解析报文数据
+        private unsafe void unpackData(global::PriviNix.RadarUpdateTools.Protocols.CanInterface.VCI_CAN_OBJ obj, ref TargetInfo info)
+        {
+            try
+            {                
+                uint msgFlag = obj.ID & 0xFFF;
+
+                interfacePhy.CanDeviceID = obj.ID & 0xF0;
+
+                if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.GET_DEVICEID)
+                {
+                    if (radarType == "CAR150")
+                    {
+                        if (msgFlag >= 0x60A && msgFlag <= 0x6FA)
+                        {
+                            interfacePhy.CanDeviceID = (msgFlag - 0x60A) / 16;
+
+                            if (interfacePhy.CanDeviceID == (uint)(obj.Data[0] & 0x0F))
+                            {
+                                global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID = interfacePhy.CanDeviceID * 16;
+                                global::RadarUpdateTools.Global.isSendWin = true;
+                            }
+                        }
+                    }else
+                    {
+                        global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID = interfacePhy.CanDeviceID;
+                        global::RadarUpdateTools.Global.isSendWin = true;
+                    }
+
+                    // 记录雷达ID
+                    if (global::RadarUpdateTools.Global.RadarID == "")
+                    {
+                        global::RadarUpdateTools.Global.RadarID = global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID.ToString();
+                    }
+                    else
+                    {
+                        // ID 重复处理
+                        if (Array.IndexOf(global::RadarUpdateTools.Global.RadarID.Split('|'), global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID.ToString()) < 0)
+                        {
+                            global::RadarUpdateTools.Global.RadarID = global::RadarUpdateTools.Global.RadarID + "|" + global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID.ToString();;
+                        }
+                    }                   
+                }
+
+                uint deviceId = interfacePhy.CanDeviceID;
+
+                if(deviceId != 0)
+                {
+                    Console.WriteLine("ID 号"+ deviceId);
+                }
+
+                // 接收雷达发送的CAN 数据 引导程序 或 APP
+                if (msgFlag >= 0x70C && msgFlag <= 0x7FC)                
+                {
+                    // Do nothing
+                }
+
+                // releaseid + 0x400
+                else if (msgFlag == deviceId + 0x400)
+                {
+                    // 收到配置完成信号
+                    global::RadarUpdateTools.Global.GetInstace().GetCANConfigSynchro().isCANConfigSynchro = true;
+
+                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.STOP_SAMPLE)
+                    {
+                        if (obj.Data[0] == global::RadarUpdateTools.Global.StopSampleCode[0])
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+                    }else if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.ENTER_UPDATE)
+                    {
+                        if (obj.Data[0] == 0x0F)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+                    }
+                    else
+                    {
+                        if (obj.Data[0] == 0x82 || obj.Data[0] == 0x02)
+                        {
+                            int app_version_h, app_version_m, app_version_l, devflag, algflag;
+                            if(radarType == "CAR70" || radarType == "CAR25T" || radarType == "NRA24")
+                            {
+                                app_version_h = obj.Data[1] & 0xFF;
+                                app_version_m = obj.Data[2] & 0xFF;
+                                app_version_l = obj.Data[3] & 0xFF;
+                                devflag = obj.Data[4] & 0xFF;
+                                algflag = obj.Data[5] & 0xFF;
+
+                                if (radarType == "NRA24" && devflag.Equals(0))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }else if(radarType == "NRA24" && devflag.Equals(1))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }else if (radarType == "NRA24" && devflag.Equals(2))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }else if (radarType == "NRA24" && devflag.Equals(4))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }else
+                                {
+                                    global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                }
+                            }else
+                            {
+                                app_version_h = obj.Data[1] & 0xFF;
+                                app_version_m = obj.Data[2] & 0xF0;
+                                app_version_l = obj.Data[2] & 0x0F;
+                                devflag = obj.Data[4] & 0xFF;
+                                algflag = obj.Data[5] & 0xFF;
+
+                                if (radarType == "NRA24" && devflag.Equals(0))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }
+                                else if (radarType == "NRA24" && devflag.Equals(1))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }
+                                else if (radarType == "NRA24" && devflag.Equals(2))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }
+                                else if (radarType == "NRA24" && devflag.Equals(4))
+                                {
+                                    switch (algflag)
+                                    {
+                                        case 0x00:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                        case 0x01:
+                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            break;
+                                    }
+                                }
+                                else
+                                {
+                                    global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                }
+                            }
+                        }
+                    }
+
+                }
+                // releaseid + 0x200
+                else if (msgFlag == deviceId + 0x200)
+                {
+                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.ENTER_UPDATE)
+                    {
+                        if (obj.Data[0] == 0x0F)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+                    }
+                }
+                // releaseid + 101
+                else if (msgFlag == deviceId + 0x101)
+                {
+                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.SEND_CSM)
+                    {
+                        if (obj.Data[0] == 0x0F)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+                    }
+                }
+                // releaseid + 102
+                else if (msgFlag == deviceId + 0x102)
+                {
+                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.ERASE_FLASH)
+                    {
+                        if (obj.Data[0] == 0x0F)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+
+                    }
+                }
+                // releaseid + 103
+                else if (msgFlag == deviceId + 0x103)
+                {
+                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.WEITE_ADDRESS)
+                    {
+                        if (obj.Data[0] == 0x0F)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+
+                    }
+                }
+                // releaseid + 104
+                else if (msgFlag == deviceId + 0x104)
+                {
+                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.SEND_APP)
+                    {
+                        if (obj.Data[0] == 0x0F)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+                    }
+                }
+                // releaseid + 109
+                else if (msgFlag == deviceId + 0x109)
+                {
+                   if(global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.START_UPDATE)
+                    {
+                        if (obj.Data[0] == 0x0F)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+                    }
+                }
+                // releaseid + 10A
+                else if (msgFlag == deviceId + 0x10A)
+                {
+                    if (obj.Data[0] == 0x0F)
+                    {
+                        global::RadarUpdateTools.Global.isSendWin = true;
+                    }else
+                    {
+                        global::RadarUpdateTools.Global.isSendWin = false;
+                    }
+                }
+                // releaseid + 1
+                else if (msgFlag == deviceId + 0x1)
+                {
+                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.CAN150_UPDATE)
+                    {
+                        if(obj.Data[1] == 0x01)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }
+                    }else if(global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.CAN150_SENDDATA)
+                    {
+                        if (obj.Data[1] == 0x06)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }else if(obj.Data[1] == 0x04 || obj.Data[1] == 0x05)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = false;
+                        }
+                    }else if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.CAN150_OVERUPDATE)
+                    {
+                        if (obj.Data[1] == 0x02)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = true;
+                        }else if (obj.Data[1] == 0x03)
+                        {
+                            global::RadarUpdateTools.Global.isSendWin = false;
+                        }
+                    }
+                }
+                else
+                {
+                }
+            }
+            catch(Exception ee)
+            {
+                c_ilgLog.Error(ee.Message);
+            }
+        }
+        // 接收Radar 数据
+        private void ReceiveData()
+        {
+            TargetInfo targetinfo = new TargetInfo();
+            CanInterface.VCI_CAN_OBJ recvData = new CanInterface.VCI_CAN_OBJ();
+            
+            while (interfacePhy.IsOpen())
+            {
+                if (interfacePhy.Recv(ref buf, 0, buf.Length) > 0)
+                {
+                    recvData = (global::PriviNix.RadarUpdateTools.Protocols.CanInterface.VCI_CAN_OBJ)this.BytesToStruct(buf, buf.Length, typeof(global::PriviNix.RadarUpdateTools.Protocols.CanInterface.VCI_CAN_OBJ));
+                    unpackData(recvData, ref targetinfo);
+                }
+            }
+        }
+
+        //创建接收通信方式数据线程
+        public void CreateReceiveCommunite()
+        {
+            myThreadReceive = new Thread(ReceiveData);
+            myThreadReceive.IsBackground = true;
+            myThreadReceive.Start();
+        }      
+
+        public void destroy()
+        {
+            interfacePhy.Close();
+            try
+            {
+                if (null != myThreadReceive)
+                {
+                    myThreadReceive.Abort();
+                }
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine(e.ToString());
+            }
+        }
+    }
+}
