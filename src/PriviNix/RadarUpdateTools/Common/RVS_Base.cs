@@ -22,6 +22,18 @@ namespace PriviNix.RadarUpdateTools.Common
         BROADCAST_ADDR = 0XFF,
     }
 
+    public enum RVS_ADDR : byte             // 帧的主机与广播地址
+    {
+        RVS_HOST = (byte)RVS_DeviceAddress.PC_ADDR,
+        RVS_BROADCSAT_ADDR = (byte)RVS_DeviceAddress.BROADCAST_ADDR,
+    }
+
+    public enum RVS_ERROR                   // 帧检查结果
+    {
+        RVS_OK = 0,
+        RVS_ERR_OTHER = -1,
+    }
+
     public enum RVS_COMMAND : byte          // 命令字类型
     {
         RVS_RESETCOMMAND = 0X01,
