@@ -213,7 +213,7 @@ namespace PriviNix.RadarUpdateTools.Can
                             }else
                             {
                                 app_version_h = obj.Data[1] & 0xFF;
-                                app_version_m = obj.Data[2] & 0xF0;
+                                app_version_m = (obj.Data[2] & 0xF0) >> 4;
                                 app_version_l = obj.Data[2] & 0x0F;
                                 devflag = obj.Data[4] & 0xFF;
                                 algflag = obj.Data[5] & 0xFF;
