@@ -69,11 +69,10 @@ namespace PriviNix.RadarUpdateTools.Protocols
             }
         }
 
-        // 接收雷达应答
-        private void ReceiveData(UdpClient client)
+        // 接收一帧给定命令字、至少 minLength 字节的帧，返回从帧头开始的数据；套接字关闭时返回 null
+        private static byte[] ReceiveFrame(UdpClient client, RVS_COMMAND command, int minLength, ref IPEndPoint point)
         {
             RadarProtocol radarPro = new RadarProtocol();
-            IPEndPoint point = new IPEndPoint(IPAddress.Any, 0);
             while (true)
             {
                 byte[] buf;
@@ -83,15 +82,27 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 }
                 catch (Exception)
                 {
-                    return; // 套接字已关闭
+                    return null; // 套接字已关闭
                 }
                 int index = 0;
-                if (radarPro.rvs_checkIsCompleteFrame(ref index, buf, buf.Length) != RVS_ERROR.RVS_OK
-                    || buf.Length < index + 8 || buf[index + 4] != (byte)RVS_COMMAND.RVS_ANSWERCOMMAND)
+                if (radarPro.rvs_checkIsCompleteFrame(ref index, buf, buf.Length) == RVS_ERROR.RVS_OK
+                    && buf.Length >= index + minLength && buf[index + 4] == (byte)command)
                 {
-                    continue;
+                    byte[] frame = new byte[buf.Length - index];
+                    Array.Copy(buf, index, frame, 0, frame.Length);
+                    return frame;
                 }
-                byte answer = buf[index + 7];
+            }
+        }
+
+        // 接收雷达应答
+        private void ReceiveData(UdpClient client)
+        {
+            IPEndPoint point = new IPEndPoint(IPAddress.Any, 0);
+            byte[] frame;
+            while ((frame = ReceiveFrame(client, RVS_COMMAND.RVS_ANSWERCOMMAND, 8, ref point)) != null)
+            {
+                byte answer = frame[7];
                 if (updateStep == (byte)E_RVS_UPDATE.RVS_SENDDATE)
                 {
                     global::RadarUpdateTools.Global.isSendWin = (answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_OK);
@@ -112,12 +123,12 @@ namespace PriviNix.RadarUpdateTools.Protocols
             searchClient.EnableBroadcast = true;
             UdpClient client = searchClient;
 
-            byte[] frame = new byte[RadarProtocol.FRAMEMAXLEN];
+            byte[] searchFrame = new byte[RadarProtocol.FRAMEMAXLEN];
             rvs_FRAME_Context data = new rvs_FRAME_Context();
             data.srcAddr = (byte)RVS_ADDR.RVS_HOST;
             data.dstAddr = (byte)RVS_ADDR.RVS_BROADCSAT_ADDR;
             data.command = (byte)RVS_COMMAND.RVS_BOARDCASTCOMMAND;
-            int len = new RadarProtocol().rvs_FormRVSPacket(ref frame, data, 0);
+            int len = new RadarProtocol().rvs_FormRVSPacket(ref searchFrame, data, 0);
 
             Thread sendThread = new Thread(() =>
             {
@@ -125,7 +136,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 {
                     try
                     {
-                        client.Send(frame, len, new IPEndPoint(IPAddress.Broadcast, SEARCHPORT));
+                        client.Send(searchFrame, len, new IPEndPoint(IPAddress.Broadcast, SEARCHPORT));
                     }
                     catch (ObjectDisposedException)
                     {
@@ -146,22 +157,10 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 List<RadarNetInfo> radarList = new List<RadarNetInfo>();
                 RadarNetInfoCmp cmp = new RadarNetInfoCmp();
                 IPEndPoint point = new IPEndPoint(IPAddress.Any, 0);
-                while (isSearchRecv)
+                byte[] frame;
+                while (isSearchRecv && (frame = ReceiveFrame(client, RVS_COMMAND.RVS_BOARDCASTCOMMAND, 11, ref point)) != null)
                 {
-                    byte[] buf;
-                    try
-                    {
-                        buf = client.Receive(ref point);
-                    }
-                    catch (Exception)
-                    {
-                        return; // 搜索已停止
-                    }
-                    if (buf.Length < 11 || buf[0] != 0xA5 || buf[1] != 0x5A || buf[4] != (byte)RVS_COMMAND.RVS_BOARDCASTCOMMAND)
-                    {
-                        continue;
-                    }
-                    RadarNetInfo info = new RadarNetInfo(buf, point.Address);
+                    RadarNetInfo info = new RadarNetInfo(frame, point.Address);
                     if (radarList.Exists(r => cmp.Equals(r, info)))
                     {
                         continue;
