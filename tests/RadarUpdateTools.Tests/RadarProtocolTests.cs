@@ -46,6 +46,27 @@ namespace RadarUpdateTools.Tests
         }
 
         [Fact]
+        public void TargetFrameCarriesEveryTargetAndAShortListGivesMinus8()
+        {
+            byte[] buf = new byte[RadarProtocol.FRAMEMAXLEN];
+            var target = new rvs_TARGET_INFO { targetId = 7, targetLen = 3, EN = new rvs_PARAM_BASIC { low_8 = 9 } };
+            var frame = new rvs_FRAME_Context
+            {
+                command = (byte)RVS_COMMAND.RVS_TARGETSENDCOMMAND,
+                paramLen = 49,
+                param = new rvs_PARAM_TARGET { targetNum = 2, targetInfo = new[] { target, target } }
+            };
+            Assert.Equal(57, protocol.rvs_FormRVSPacket(ref buf, frame, 0));
+            Assert.Equal(new byte[] { 0xA8, 49, 0, 2, 7, 3 }, buf.Skip(4).Take(6).ToArray());
+            Assert.Equal(new byte[] { 9, 7, 3 }, buf.Skip(31).Take(3).ToArray());
+            Assert.Equal(9, buf[55]);
+            Assert.Equal(protocol.rvs_getChecksum(buf.Take(56).ToList()), buf[56]);
+
+            frame.param = new rvs_PARAM_TARGET { targetNum = 2, targetInfo = new[] { target } };
+            Assert.Equal(-8, protocol.rvs_FormRVSPacket(ref buf, frame, 0));
+        }
+
+        [Fact]
         public void CompleteFrameCheckFindsTheHeader()
         {
             int index = -1;

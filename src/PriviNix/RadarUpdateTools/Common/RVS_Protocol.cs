@@ -40,7 +40,7 @@ namespace PriviNix.RadarUpdateTools.Common
     public struct rvs_TARGET_INFO
     {
         /// <summary>
-        /// 1 + 1 + 2×2 + 6×3 = 23 bytes per target.
+        /// 1 + 1 + 2×2 + 6×3 = 24 bytes per target.
         /// </summary>
         public byte targetId;           // 目标Id
         public byte targetLen;          // 目标长度

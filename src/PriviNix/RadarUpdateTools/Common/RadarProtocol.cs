@@ -182,18 +182,19 @@ namespace PriviNix.RadarUpdateTools.Common
 
                     try
                     {
-                        int len_1 = Marshal.SizeOf(targetParam.targetInfo) * targetParam.targetNum;
-                        byte[] pTargetInfo = new byte[len_1];
+                        int len_1 = Marshal.SizeOf(typeof(rvs_TARGET_INFO)) * targetParam.targetNum;
 
-                        pTargetInfo = StructToBytes(targetParam.targetInfo);
-
-                        list.CopyTo(FRAMELNETOPARAMCONTENT, pTargetInfo, 0, len_1);
+                        for (int i = 0; i < targetParam.targetNum; i++)
+                        {
+                            list.AddRange(StructToBytes(targetParam.targetInfo[i]));
+                        }
 
                         len = 7 + len_1;
                     }
                     catch (Exception e)
                     {
                         Console.WriteLine(e.ToString());
+                        return -8;
                     }
                     break;
                 default:
