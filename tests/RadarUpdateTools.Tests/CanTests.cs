@@ -112,6 +112,21 @@ namespace RadarUpdateTools.Tests
             Assert.Equal(-1, canInter.Send(new byte[8], 8, 0x200));
             canInter.m_bOpen = 1;
             Assert.Equal(-1, canInter.Send(new byte[9], 9, 0x200));
+            Assert.Equal(-1, canInter.Send(new byte[2], 3, 0x200));
+        }
+
+        [Fact]
+        public void ShortFrameGoesOutWithItsOwnLength()
+        {
+            canInter.m_bOpen = 1;
+            byte[] frame = new byte[24];
+            Assert.Equal(0, canInter.Send(new byte[] { 0x11, 0x22, 0x33 }, 3, 0x200));
+            Assert.Equal(0, canInter.Send(new byte[] { 0x44 }, 1, 0x100, 0x10));
+
+            Assert.Equal(24, canInter.Recv(ref frame, 0, frame.Length));
+            Assert.Equal(new byte[] { 0x00, 0x02, 3, 0x11, 0x22, 0x33, 0 }, new[] { frame[0], frame[1], frame[12], frame[13], frame[14], frame[15], frame[16] });
+            Assert.Equal(24, canInter.Recv(ref frame, 0, frame.Length));
+            Assert.Equal(new byte[] { 0x10, 0x01, 1, 0x44, 0 }, new[] { frame[0], frame[1], frame[12], frame[13], frame[14] });
         }
     }
 }

@@ -235,6 +235,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
 
                 if (VCI_InitCAN(m_devtype, m_devIndex, m_canIndex, ref init_config) == 0)
                 {
+                    VCI_CloseDevice(m_devtype, m_devIndex);
                     MessageBox.Show(StringResource.FailedTopen);
                     return;
                 }
@@ -317,8 +318,9 @@ namespace PriviNix.RadarUpdateTools.Protocols
         /// </summary>
         VCI_CAN_OBJ m_recobj = new VCI_CAN_OBJ();
         /// <summary>
-        /// Sends one standard data frame with ID sendCode + canId; returns 0 on success and -1 when
-        /// closed, buffer is null, count exceeds 8 or the transmit fails.
+        /// Sends one standard data frame of count bytes with ID sendCode + canId; returns 0 on
+        /// success and -1 when closed, buffer is null or shorter than count, count exceeds 8 or the
+        /// transmit fails.
         /// </summary>
         public unsafe int Send(byte[] buffer, int count, uint sendCode, uint canId)
         {
@@ -327,7 +329,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 c_ilgLog.Info("inter open fail");
                 return -1;
             }
-            if (buffer == null || count > 8)
+            if (buffer == null || count > 8 || buffer.Length < count)
             {
                 c_ilgLog.Info("buffer is null");
                 return -1;
@@ -338,14 +340,12 @@ namespace PriviNix.RadarUpdateTools.Protocols
             obj.RemoteFlag = (byte)0x0;
             obj.ExternFlag = (byte)0x0;
             obj.ID = sendCode + canId;
-            // Always copies 8 bytes whatever count is, so buffer must hold at least 8 bytes or
-            // this throws IndexOutOfRangeException.
-            for (uint n = 0; n < 8; n++)
+            for (uint n = 0; n < count; n++)
 
             {
                 obj.Data[n] = buffer[n];
             }
-            obj.DataLen = 8;
+            obj.DataLen = (byte)count;
             res = VCI_Transmit(m_devtype, m_devIndex, m_canIndex, ref obj, 1);
             if (0 == res)
             {
@@ -363,7 +363,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 c_ilgLog.Info("inter open fail");
                 return -1;
             }
-            if (buffer == null || count > 8)
+            if (buffer == null || count > 8 || buffer.Length < count)
             {
                 c_ilgLog.Info("buffer is null");
                 return -1;
@@ -374,11 +374,11 @@ namespace PriviNix.RadarUpdateTools.Protocols
             obj.RemoteFlag = (byte)0x0;
             obj.ExternFlag = (byte)0x0;
             obj.ID = sendCode;
-            for (uint n = 0; n < 8; n++)
+            for (uint n = 0; n < count; n++)
             {
                 obj.Data[n] = buffer[n];
             }
-            obj.DataLen = 8;
+            obj.DataLen = (byte)count;
             res = VCI_Transmit(m_devtype, m_devIndex, m_canIndex, ref obj, 1);
             if (0 == res)
             {
