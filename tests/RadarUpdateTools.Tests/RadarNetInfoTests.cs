@@ -28,12 +28,13 @@ namespace RadarUpdateTools.Tests
         {
             var cmp = new RadarNetInfoCmp();
             var first = new RadarNetInfo(SearchAnswer, IPAddress.Loopback);
-            var again = new RadarNetInfo((byte[])SearchAnswer.Clone(), IPAddress.Parse("127.0.0.1"));
+            var again = new RadarNetInfo((byte[])SearchAnswer.Clone(), IPAddress.Parse("127.0.0.1")) { Id = 3 };
             var other = new RadarNetInfo(SearchAnswer, IPAddress.Parse("127.0.0.2"));
 
             Assert.True(cmp.Equals(first, again));
             Assert.Equal(cmp.GetHashCode(first), cmp.GetHashCode(again));
             Assert.False(cmp.Equals(first, other));
+            Assert.Equal(2, new[] { first, again, other }.Distinct(cmp).Count());
         }
     }
 }

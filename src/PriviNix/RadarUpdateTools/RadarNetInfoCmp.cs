@@ -25,7 +25,6 @@ namespace PriviNix.RadarUpdateTools
             // XOR of the field hashes, so the order in which fields are combined does not change
             // the result.
             int hashcode = obj.DeviceType.GetHashCode() ^
-                        obj.Id.GetHashCode() ^
                         obj.Ip.GetHashCode()^
                         obj.Version.GetHashCode() ^
                         obj.OtherInfo.GetHashCode();
