@@ -252,6 +252,7 @@ namespace PriviNix.RadarUpdateTools
             catch (Exception ex)
             {
                 c_ilgLog.Error(ex.Message);
+                throw;
             }
         }
 
@@ -497,12 +498,11 @@ namespace PriviNix.RadarUpdateTools
                     {
                         Global.UpdateWorking = Global.UPDATA_TYPE.START_UPDATE;
                         upgraded = -16;
-                        failed = true;
                     }
                 }
 
-                // On success the timer is not stopped here. timesTimerElapsed sees upgraded = 0
-                // with START_UPDATE and finishes the run.
+                // After the last wait the timer is not stopped here. timesTimerElapsed sees
+                // upgraded = 0 or -16 with START_UPDATE and reports it once.
                 if (failed)
                 {
                     RadarSDK.UpdateError(upgraded);
@@ -535,9 +535,7 @@ namespace PriviNix.RadarUpdateTools
             {
                 Console.WriteLine("进入Hex解析！");
                 FileStream fileStream = new FileStream(canHexPath, System.IO.FileMode.Open);
-                // Fixed read size. Bytes beyond 4096000 are not read, and the unused tail of the
-                // buffer stays zero before decryption.
-                int fileLength = 4096000;
+                int fileLength = (int)fileStream.Length;
                 int readLen = 100;
                 byte[] readBuf = new byte[fileLength];
                 readLen = fileStream.Read(readBuf, 0, fileLength);
@@ -552,8 +550,7 @@ namespace PriviNix.RadarUpdateTools
 
                 //分包处理  格式转换 HEX 10 1000 00 A500BFFC241C0
                 listByteData = new List<byte[]>();
-                // The whole 4096000-byte buffer is decoded, zero padding included, so the text
-                // after the last CRLF is never a record. Stopping at Length - 1 skips it.
+                // The text after the last CRLF is never a record. Stopping at Length - 1 skips it.
                 for (int i = 0; i < str.Length - 1; i++)
                 {
                     // After the ':' is removed, byte 0 is the data count, bytes 1..2 the address
@@ -821,6 +818,7 @@ namespace PriviNix.RadarUpdateTools
             catch (Exception ex)
             {
                 c_ilgLog.Error(ex.Message);
+                throw;
             }
 
         }
@@ -976,6 +974,9 @@ namespace PriviNix.RadarUpdateTools
                 else
                 {
                     MessageBox.Show(StringResource.ErrorPassword);
+                    datAnalystTime.Stop();
+                    detectionTime = 0;
+                    resetUI();
                 }
             }
             catch (Exception ex)
@@ -1003,6 +1004,8 @@ namespace PriviNix.RadarUpdateTools
             }
             catch (Exception ex)
             {
+                upgraded = -8;
+                Global.UpdateWorking = Global.UPDATA_TYPE.START_UPDATE;
                 c_ilgLog.Error(ex.Message);
             }
         }
@@ -1022,6 +1025,8 @@ namespace PriviNix.RadarUpdateTools
             }
             catch (Exception ex)
             {
+                upgraded = -8;
+                Global.UpdateWorking = Global.UPDATA_TYPE.START_UPDATE;
                 c_ilgLog.Error(ex.Message);
             }
         }
@@ -1273,11 +1278,11 @@ namespace PriviNix.RadarUpdateTools
                 bool failed = false;
                 if (sendStartUpdate())
                 {
-                    sendUpdateFile();
+                    bool fileSent = sendUpdateFile();
                     // The flag is cleared so that only the check-code reply, and not a chunk
                     // acknowledgement, can mark success.
                     Global.isSendWin = false;
-                    if (!sendCheckCode())
+                    if (!fileSent || !sendCheckCode())
                     {
                         upgraded = -16;
                         failed = true;
@@ -1474,8 +1479,8 @@ namespace PriviNix.RadarUpdateTools
                     }
 
                 }
-                // Returns true whenever no exception occurred. recvWanDataThrad ignores this
-                // result and checks the flag only after the check-code step.
+                // Returns true whenever no exception occurred. recvWanDataThrad sends the check
+                // code only after a true result.
                 return true;
             }
             catch (Exception ex1)
@@ -1926,7 +1931,7 @@ namespace PriviNix.RadarUpdateTools
 
                 // IDs arrive as a '|'-separated string. Empty parts, such as a trailing separator,
                 // are skipped.
-                var listRadarID = Global.RadarID.ToString().Split('|');
+                var listRadarID = Global.RadarID.ToString().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (var item in listRadarID)
                 {
