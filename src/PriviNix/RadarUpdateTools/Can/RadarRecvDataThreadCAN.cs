@@ -7,6 +7,7 @@ using PriviNix.RadarUpdateTools.Radar;
 using System.Timers;
 using PriviNix.RadarUpdateTools.Protocols;
 using log4net;
+using RadarUpdateTools;
 
 namespace PriviNix.RadarUpdateTools.Can
 {
@@ -17,7 +18,7 @@ namespace PriviNix.RadarUpdateTools.Can
         private byte[] buf = new byte[1024]; //CAN 一次接收最多1024
         private Thread myThreadReceive = null;
         private TargetFlag targetFlag = new TargetFlag();
-        private List<TargetInfo> list = global::RadarUpdateTools.Global.GetInstace().GetRadarTargetComm().radarTargetList;
+        private List<TargetInfo> list = Global.GetInstace().GetRadarTargetComm().radarTargetList;
         private Dictionary<int, int> dictTargetInfo = new Dictionary<int, int>();
         private Dictionary<int, int> dictTargetInfoNew = new Dictionary<int, int>();
         private ILog c_ilgLog = LogManager.GetLogger(typeof(RadarRecvDataThreadCAN));
@@ -74,7 +75,7 @@ namespace PriviNix.RadarUpdateTools.Can
         }      
 
         // 解析报文数据
-        private unsafe void unpackData(global::PriviNix.RadarUpdateTools.Protocols.CanInterface.VCI_CAN_OBJ obj, ref TargetInfo info)
+        private unsafe void unpackData(CanInterface.VCI_CAN_OBJ obj, ref TargetInfo info)
         {
             try
             {                
@@ -82,7 +83,7 @@ namespace PriviNix.RadarUpdateTools.Can
 
                 interfacePhy.CanDeviceID = obj.ID & 0xF0;
 
-                if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.GET_DEVICEID)
+                if (Global.UpdateWorking == Global.UPDATA_TYPE.GET_DEVICEID)
                 {
                     if (radarType == "CAR150")
                     {
@@ -92,27 +93,27 @@ namespace PriviNix.RadarUpdateTools.Can
 
                             if (interfacePhy.CanDeviceID == (uint)(obj.Data[0] & 0x0F))
                             {
-                                global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID = interfacePhy.CanDeviceID * 16;
-                                global::RadarUpdateTools.Global.isSendWin = true;
+                                Global.GetInstace().GetCanDeviceID().canDeviceID = interfacePhy.CanDeviceID * 16;
+                                Global.isSendWin = true;
                             }
                         }
                     }else
                     {
-                        global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID = interfacePhy.CanDeviceID;
-                        global::RadarUpdateTools.Global.isSendWin = true;
+                        Global.GetInstace().GetCanDeviceID().canDeviceID = interfacePhy.CanDeviceID;
+                        Global.isSendWin = true;
                     }
 
                     // 记录雷达ID
-                    if (global::RadarUpdateTools.Global.RadarID == "")
+                    if (Global.RadarID == "")
                     {
-                        global::RadarUpdateTools.Global.RadarID = global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID.ToString();
+                        Global.RadarID = Global.GetInstace().GetCanDeviceID().canDeviceID.ToString();
                     }
                     else
                     {
                         // ID 重复处理
-                        if (Array.IndexOf(global::RadarUpdateTools.Global.RadarID.Split('|'), global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID.ToString()) < 0)
+                        if (Array.IndexOf(Global.RadarID.Split('|'), Global.GetInstace().GetCanDeviceID().canDeviceID.ToString()) < 0)
                         {
-                            global::RadarUpdateTools.Global.RadarID = global::RadarUpdateTools.Global.RadarID + "|" + global::RadarUpdateTools.Global.GetInstace().GetCanDeviceID().canDeviceID.ToString();;
+                            Global.RadarID = Global.RadarID + "|" + Global.GetInstace().GetCanDeviceID().canDeviceID.ToString();
                         }
                     }                   
                 }
@@ -134,19 +135,19 @@ namespace PriviNix.RadarUpdateTools.Can
                 else if (msgFlag == deviceId + 0x400)
                 {
                     // 收到配置完成信号
-                    global::RadarUpdateTools.Global.GetInstace().GetCANConfigSynchro().isCANConfigSynchro = true;
+                    Global.GetInstace().GetCANConfigSynchro().isCANConfigSynchro = true;
 
-                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.STOP_SAMPLE)
+                    if (Global.UpdateWorking == Global.UPDATA_TYPE.STOP_SAMPLE)
                     {
-                        if (obj.Data[0] == global::RadarUpdateTools.Global.StopSampleCode[0])
+                        if (obj.Data[0] == Global.StopSampleCode[0])
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
-                    }else if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.ENTER_UPDATE)
+                    }else if (Global.UpdateWorking == Global.UPDATA_TYPE.ENTER_UPDATE)
                     {
                         if (obj.Data[0] == 0x0F)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
                     }
                     else
@@ -167,10 +168,10 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }else if(radarType == "NRA24" && devflag.Equals(1))
@@ -178,10 +179,10 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }else if (radarType == "NRA24" && devflag.Equals(2))
@@ -189,10 +190,10 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }else if (radarType == "NRA24" && devflag.Equals(4))
@@ -200,15 +201,15 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }else
                                 {
-                                    global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                    Global.RadarVersion = string.Format("{0}.{1}.{2}", app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                 }
                             }else
                             {
@@ -223,10 +224,10 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }
@@ -235,10 +236,10 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2FenroLor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }
@@ -247,10 +248,10 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2GarvaNor_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }
@@ -259,16 +260,16 @@ namespace PriviNix.RadarUpdateTools.Can
                                     switch (algflag)
                                     {
                                         case 0x00:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_COM_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                         case 0x01:
-                                            global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                            Global.RadarVersion = string.Format("{0}.{1}.{2}", "NRA24_SigProcess2TELRIFEN_CAN_" + app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                             break;
                                     }
                                 }
                                 else
                                 {
-                                    global::RadarUpdateTools.Global.RadarVersion = string.Format("{0}.{1}.{2}", app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
+                                    Global.RadarVersion = string.Format("{0}.{1}.{2}", app_version_h.ToString(), app_version_m.ToString(), app_version_l.ToString());
                                 }
                             }
                         }
@@ -278,33 +279,33 @@ namespace PriviNix.RadarUpdateTools.Can
                 // releaseid + 0x200
                 else if (msgFlag == deviceId + 0x200)
                 {
-                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.ENTER_UPDATE)
+                    if (Global.UpdateWorking == Global.UPDATA_TYPE.ENTER_UPDATE)
                     {
                         if (obj.Data[0] == 0x0F)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
                     }
                 }
                 // releaseid + 101
                 else if (msgFlag == deviceId + 0x101)
                 {
-                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.SEND_CSM)
+                    if (Global.UpdateWorking == Global.UPDATA_TYPE.SEND_CSM)
                     {
                         if (obj.Data[0] == 0x0F)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
                     }
                 }
                 // releaseid + 102
                 else if (msgFlag == deviceId + 0x102)
                 {
-                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.ERASE_FLASH)
+                    if (Global.UpdateWorking == Global.UPDATA_TYPE.ERASE_FLASH)
                     {
                         if (obj.Data[0] == 0x0F)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
 
                     }
@@ -312,11 +313,11 @@ namespace PriviNix.RadarUpdateTools.Can
                 // releaseid + 103
                 else if (msgFlag == deviceId + 0x103)
                 {
-                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.WEITE_ADDRESS)
+                    if (Global.UpdateWorking == Global.UPDATA_TYPE.WEITE_ADDRESS)
                     {
                         if (obj.Data[0] == 0x0F)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
 
                     }
@@ -324,22 +325,22 @@ namespace PriviNix.RadarUpdateTools.Can
                 // releaseid + 104
                 else if (msgFlag == deviceId + 0x104)
                 {
-                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.SEND_APP)
+                    if (Global.UpdateWorking == Global.UPDATA_TYPE.SEND_APP)
                     {
                         if (obj.Data[0] == 0x0F)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
                     }
                 }
                 // releaseid + 109
                 else if (msgFlag == deviceId + 0x109)
                 {
-                   if(global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.START_UPDATE)
+                   if(Global.UpdateWorking == Global.UPDATA_TYPE.START_UPDATE)
                     {
                         if (obj.Data[0] == 0x0F)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
                     }
                 }
@@ -348,38 +349,38 @@ namespace PriviNix.RadarUpdateTools.Can
                 {
                     if (obj.Data[0] == 0x0F)
                     {
-                        global::RadarUpdateTools.Global.isSendWin = true;
+                        Global.isSendWin = true;
                     }else
                     {
-                        global::RadarUpdateTools.Global.isSendWin = false;
+                        Global.isSendWin = false;
                     }
                 }
                 // releaseid + 1
                 else if (msgFlag == deviceId + 0x1)
                 {
-                    if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.CAN150_UPDATE)
+                    if (Global.UpdateWorking == Global.UPDATA_TYPE.CAN150_UPDATE)
                     {
                         if(obj.Data[1] == 0x01)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }
-                    }else if(global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.CAN150_SENDDATA)
+                    }else if(Global.UpdateWorking == Global.UPDATA_TYPE.CAN150_SENDDATA)
                     {
                         if (obj.Data[1] == 0x06)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }else if(obj.Data[1] == 0x04 || obj.Data[1] == 0x05)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = false;
+                            Global.isSendWin = false;
                         }
-                    }else if (global::RadarUpdateTools.Global.UpdateWorking == global::RadarUpdateTools.Global.UPDATA_TYPE.CAN150_OVERUPDATE)
+                    }else if (Global.UpdateWorking == Global.UPDATA_TYPE.CAN150_OVERUPDATE)
                     {
                         if (obj.Data[1] == 0x02)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = true;
+                            Global.isSendWin = true;
                         }else if (obj.Data[1] == 0x03)
                         {
-                            global::RadarUpdateTools.Global.isSendWin = false;
+                            Global.isSendWin = false;
                         }
                     }
                 }
@@ -402,7 +403,7 @@ namespace PriviNix.RadarUpdateTools.Can
             {
                 if (interfacePhy.Recv(ref buf, 0, buf.Length) > 0)
                 {
-                    recvData = (global::PriviNix.RadarUpdateTools.Protocols.CanInterface.VCI_CAN_OBJ)this.BytesToStruct(buf, buf.Length, typeof(global::PriviNix.RadarUpdateTools.Protocols.CanInterface.VCI_CAN_OBJ));
+                    recvData = (CanInterface.VCI_CAN_OBJ)this.BytesToStruct(buf, buf.Length, typeof(CanInterface.VCI_CAN_OBJ));
                     unpackData(recvData, ref targetinfo);
                 }
             }

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Resources;
+using RadarUpdateTools;
 
 namespace PriviNix.RadarUpdateTools.Multilanguage
 {
@@ -7,7 +8,7 @@ namespace PriviNix.RadarUpdateTools.Multilanguage
     /// IResource over the StringResource .resx files. The invariant culture gives the neutral
     /// (Chinese) texts.
     /// </summary>
-    public class ResourceImpl : global::RadarUpdateTools.IResource
+    public class ResourceImpl : IResource
     {
         private static readonly ResourceManager resourceManager = new ResourceManager(
             "RadarUpdateTools.PriviNix.RadarUpdateTools.Multilanguage.StringResource", typeof(StringResource).Assembly);

@@ -1,3 +1,5 @@
+using RadarUpdateTools;
+
 namespace PriviNix.RadarUpdateTools.Multilanguage
 {
     /// <summary>
@@ -6,7 +8,7 @@ namespace PriviNix.RadarUpdateTools.Multilanguage
     /// </summary>
     public static class StringResource
     {
-        internal static readonly global::RadarUpdateTools.IResource Resource = new ResourceImpl();
+        internal static readonly IResource Resource = new ResourceImpl();
 
         public static string ErrorSuccessful { get { return Resource.GetString("ErrorSuccessful"); } }
         public static string ErrorWrong { get { return Resource.GetString("ErrorWrong"); } }

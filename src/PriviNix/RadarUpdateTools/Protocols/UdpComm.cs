@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using log4net;
 using PriviNix.RadarUpdateTools.Common;
 using PriviNix.RadarUpdateTools.Radar;
+using RadarUpdateTools;
 
 namespace PriviNix.RadarUpdateTools.Protocols
 {
@@ -105,7 +106,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 byte answer = frame[7];
                 if (updateStep == (byte)E_RVS_UPDATE.RVS_SENDDATE)
                 {
-                    global::RadarUpdateTools.Global.isSendWin = (answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_OK);
+                    Global.isSendWin = (answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_OK);
                 }
                 else
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using log4net;
+using RadarUpdateTools;
 
 namespace PriviNix.RadarUpdateTools.Common.Config
 {
@@ -20,7 +21,7 @@ namespace PriviNix.RadarUpdateTools.Common.Config
             try
             {
                 XmlDocument doc = new XmlDocument();
-                doc.Load(global::RadarUpdateTools.Global.XmlPath);
+                doc.Load(Global.XmlPath);
                 foreach (XmlNode node in doc.DocumentElement.ChildNodes)
                 {
                     if (node.NodeType == XmlNodeType.Element)
