@@ -108,7 +108,7 @@ namespace PriviNix.RadarUpdateTools
                 {
                     Global.UpdateWorking = Global.UPDATA_TYPE.CAN150_UPDATE;
                     Global.isSendWin = false;
-                    canInter.Send(Global.Can150EnterUpdateCode, 8, 1, Global.GetInstace().GetCanDeviceID().canDeviceID); //进入升级
+                    canInter.Send(Global.Can150EnterUpdateCode, 8, (uint)CanUpdateID.E_Can150EnterUpdate, Global.GetInstace().GetCanDeviceID().canDeviceID); //进入升级
                     Global.SeleepWait();
                 }
 
@@ -226,7 +226,7 @@ namespace PriviNix.RadarUpdateTools
                         System.Array.Copy(buf, pos, tmpBuf, 0, tmpBuf.Length);
                         m = pos + structSize;
                         pos = m;
-                        canInter.Send(tmpBuf, 8, 2, Global.GetInstace().GetCanDeviceID().canDeviceID); //发送数据
+                        canInter.Send(tmpBuf, 8, (uint)CanUpdateID.E_Can150SendData, Global.GetInstace().GetCanDeviceID().canDeviceID); //发送数据
 
                     }
                     else
@@ -370,11 +370,11 @@ namespace PriviNix.RadarUpdateTools
                     Global.isSendWin = false;
                     // Stop-sample is sent three times, 100 ms apart, with no acknowledgement
                     // check.
-                    canInter.Send(Global.StopSampleCode, 8, 0x200, deviceId); //停止采样
+                    canInter.Send(Global.StopSampleCode, 8, (uint)CanUpdateID.E_StopSample, deviceId); //停止采样
                     Thread.Sleep(100);
-                    canInter.Send(Global.StopSampleCode, 8, 0x200, deviceId); //停止采样
+                    canInter.Send(Global.StopSampleCode, 8, (uint)CanUpdateID.E_StopSample, deviceId); //停止采样
                     Thread.Sleep(100);
-                    canInter.Send(Global.StopSampleCode, 8, 0x200, deviceId); //停止采样
+                    canInter.Send(Global.StopSampleCode, 8, (uint)CanUpdateID.E_StopSample, deviceId); //停止采样
                     Thread.Sleep(100);
                 }
                 else
@@ -389,9 +389,9 @@ namespace PriviNix.RadarUpdateTools
                     Global.UpdateWorking = Global.UPDATA_TYPE.ENTER_UPDATE;
                     // Enter-update is sent twice. Only the wait after the second send decides
                     // whether the unlock step runs.
-                    canInter.Send(Global.EnterUpdateCode, 8, 0x200, deviceId); //进入升级模式
+                    canInter.Send(Global.EnterUpdateCode, 8, (uint)CanUpdateID.E_EnterUpdate, deviceId); //进入升级模式
                     Thread.Sleep(100);
-                    canInter.Send(Global.EnterUpdateCode, 8, 0x200, deviceId); //进入升级模式
+                    canInter.Send(Global.EnterUpdateCode, 8, (uint)CanUpdateID.E_EnterUpdate, deviceId); //进入升级模式
                     Console.WriteLine("进入升级模式");
                     Global.SeleepWait();
 
@@ -402,10 +402,10 @@ namespace PriviNix.RadarUpdateTools
                         // The 16-byte unlock code goes out as two frames on 0x101: bytes 0..7
                         // first, then bytes 8..15.
                         Array.Copy(sendCSMCode, 0, buf, 0, 8);
-                        canInter.Send(buf, 8, 0x101); //解锁
+                        canInter.Send(buf, 8, (uint)CanUpdateID.E_SendCSM); //解锁
                         Thread.Sleep(10);
                         Array.Copy(sendCSMCode, 8, buf, 0, 8);
-                        canInter.Send(buf, 8, 0x101); //解锁
+                        canInter.Send(buf, 8, (uint)CanUpdateID.E_SendCSM); //解锁
                         Console.WriteLine("解锁命令");
                         Global.SeleepWait();
                     }
@@ -423,7 +423,7 @@ namespace PriviNix.RadarUpdateTools
                     {
                         Global.isSendWin = false;
                         Global.UpdateWorking = Global.UPDATA_TYPE.ERASE_FLASH;
-                        canInter.Send(Global.EraseFlashCode, 8, 0x102); //擦除程序
+                        canInter.Send(Global.EraseFlashCode, 8, (uint)CanUpdateID.E_EraseFlash); //擦除程序
                         Console.WriteLine("擦除备份区命令");
                         Global.SeleepWait();
                     }
@@ -448,11 +448,11 @@ namespace PriviNix.RadarUpdateTools
                             // by the radar type selection and by the default checkbox.
                             if (Global.DefaultSetting)
                             {
-                                canInter.Send(Global.StartUpdateCode, 8, 0x109); //开始升级
+                                canInter.Send(Global.StartUpdateCode, 8, (uint)CanUpdateID.E_StartUpdate); //开始升级
                             }
                             else
                             {
-                                canInter.Send(Global.StartUpdateCodeDefault, 8, 0x109); //开始升级
+                                canInter.Send(Global.StartUpdateCodeDefault, 8, (uint)CanUpdateID.E_StartUpdate); //开始升级
                             }
 
                             Global.SeleepWait();
@@ -599,7 +599,7 @@ namespace PriviNix.RadarUpdateTools
                             Global.isSendWin = false;
                             Global.UpdateWorking = Global.UPDATA_TYPE.WEITE_ADDRESS;
 
-                            canInter.Send(sendAddressBuf, 8, 0x103);
+                            canInter.Send(sendAddressBuf, 8, (uint)CanUpdateID.E_SetAddress);
                             Global.SeleepWait();
                         }
                         else return false;
@@ -643,7 +643,7 @@ namespace PriviNix.RadarUpdateTools
                                     Global.isSendWin = false;
                                     Global.UpdateWorking = Global.UPDATA_TYPE.WEITE_ADDRESS;
 
-                                    canInter.Send(sendAddressBuf, 8, 0x103);
+                                    canInter.Send(sendAddressBuf, 8, (uint)CanUpdateID.E_SetAddress);
                                     Global.SeleepWait();
                                     sendPacket(str1, str1.Length);
                                 }
@@ -810,7 +810,7 @@ namespace PriviNix.RadarUpdateTools
                     // Swaps each byte pair (0↔1, 2↔3, 4↔5, 6↔7) before the frame goes out on ID
                     // 0x104. Example: 01 02 03 04 05 06 07 08 is sent as 02 01 04 03 06 05 08 07.
                     ReverseTargetBuf(ref sendBuf1, tmpBuf);
-                    canInter.Send(sendBuf1, 8, 0x104); //发送数据
+                    canInter.Send(sendBuf1, 8, (uint)CanUpdateID.E_WriteData); //发送数据
                     Global.SeleepWait();
                 }
 
@@ -1337,7 +1337,7 @@ namespace PriviNix.RadarUpdateTools
         {
             rvs_PARAM_UPDATE upPara = new rvs_PARAM_UPDATE(); //1 命令升级数据
             RadarProtocol radarPro = new RadarProtocol();
-            upPara.updateFlage = 1;
+            upPara.updateFlage = (byte)E_RVS_UPDATE.RVS_START;
             myUdpComm.sendLength = radarPro.rvs_FormRVSUpdatePacket(ref myUdpComm.sendBuf, upPara);
 
             //发送并监测发送结果 
@@ -1358,7 +1358,7 @@ namespace PriviNix.RadarUpdateTools
                 RadarUpdateFlag radarUpdateFlag = G_AllParamter.GetInstace().GetRadarUpdateFlag();
                 // 0x0F is the only accepted answer. The answer is reset to 0 in both branches so
                 // an old reply is not read again by the next wait.
-                if (radarUpdateFlag.answer == 0x0F)
+                if (radarUpdateFlag.answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_OK)
                 {
                     radarUpdateFlag.answer = 0;
                     return true;
@@ -1413,7 +1413,7 @@ namespace PriviNix.RadarUpdateTools
                         upPara.dataLen = (short)sendLen;
                         upPara.data = new byte[upPara.dataLen];
                         upPara.data = sendBuf1;
-                        upPara.updateFlage = 2;
+                        upPara.updateFlage = (byte)E_RVS_UPDATE.RVS_SENDDATE;
                         myUdpComm.sendLength = radarPro.rvs_FormRVSUpdatePacket(ref myUdpComm.sendBuf, upPara);
 
                         //发送并监测发送结果 
@@ -1459,7 +1459,7 @@ namespace PriviNix.RadarUpdateTools
                         upPara.dataLen = (short)littlePackLen;
                         upPara.data = new byte[upPara.dataLen];
                         upPara.data = sendTmp1;
-                        upPara.updateFlage = 2;
+                        upPara.updateFlage = (byte)E_RVS_UPDATE.RVS_SENDDATE;
                         myUdpComm.sendLength = radarPro.rvs_FormRVSUpdatePacket(ref myUdpComm.sendBuf, upPara);
 
                         //发送并监测发送结果 
@@ -1497,16 +1497,16 @@ namespace PriviNix.RadarUpdateTools
             rvs_PARAM_UPDATE upPara = new rvs_PARAM_UPDATE(); //3 数据校验命令
             RadarProtocol radarPro = new RadarProtocol();
             GetMD5HashFromFile(ref val, strWANHexPath);
-            upPara.updateFlage = 0x10; //数据校验命令
+            upPara.updateFlage = (byte)E_RVS_UPDATE.RVS_SENDCHECKCODE; //数据校验命令
             upPara.dataLen = (short)val.Length;
             upPara.data = val;
             // The frame on the wire is these 9 fixed bytes with sendLength = 9. upPara is filled
             // in but is not what gets sent.
-            myUdpComm.sendBuf[0] = 0xA5;
-            myUdpComm.sendBuf[1] = 0x5A;
-            myUdpComm.sendBuf[2] = 0x10;
-            myUdpComm.sendBuf[3] = 0xFF;
-            myUdpComm.sendBuf[4] = 0xCC;
+            myUdpComm.sendBuf[0] = (byte)RVS_Protocol_Head.RVS_HEARD_0;
+            myUdpComm.sendBuf[1] = (byte)RVS_Protocol_Head.RVS_HEARD_1;
+            myUdpComm.sendBuf[2] = (byte)RVS_ADDR.RVS_HOST;
+            myUdpComm.sendBuf[3] = (byte)RVS_ADDR.RVS_BROADCSAT_ADDR;
+            myUdpComm.sendBuf[4] = (byte)RVS_COMMAND.RVS_UPDATECOMMAND;
             myUdpComm.sendBuf[5] = 0x01;
             myUdpComm.sendBuf[6] = 0x00;
             myUdpComm.sendBuf[7] = 0x03;
@@ -1533,24 +1533,24 @@ namespace PriviNix.RadarUpdateTools
                 RadarUpdateFlag radarUpdateFlag = G_AllParamter.GetInstace().GetRadarUpdateFlag();
                 // Reply mapping: 0x0F is success, 0xF0 is failure, 0x02 shows ErrorCode and 0x01
                 // shows ErrorTime. Any other value returns false without a message.
-                if (radarUpdateFlag.answer == 0x0F) //0x0F
+                if (radarUpdateFlag.answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_OK)
                 {
                     Global.isSendWin = true;
                     ret = true;
                 }
-                else if (radarUpdateFlag.answer == 0xF0)
+                else if (radarUpdateFlag.answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_FAIL)
                 {
                     MessageBox.Show(StringResource.ErrorFailed);
                     Global.isSendWin = false;
                     ret = false;
                 }
-                else if (radarUpdateFlag.answer == 0x02)
+                else if (radarUpdateFlag.answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_CHECKERROR)
                 {
                     MessageBox.Show(StringResource.ErrorCode);
                     Global.isSendWin = false;
                     ret = false;
                 }
-                else if (radarUpdateFlag.answer == 0x01)
+                else if (radarUpdateFlag.answer == (byte)E_RVS_UPDATE_RET.RVS_UPDATE_OVERTIME)
                 {
                     MessageBox.Show(StringResource.ErrorTime);
                     Global.isSendWin = false;
@@ -1572,11 +1572,11 @@ namespace PriviNix.RadarUpdateTools
                 // val is replaced with a new 9-byte array of fixed values. The file named by
                 // fileName is not read.
                 val = new byte[9];
-                val[0] = 0xA5;
-                val[1] = 0x5A;
-                val[2] = 0x10;
-                val[3] = 0xFF;
-                val[4] = 0xCC;
+                val[0] = (byte)RVS_Protocol_Head.RVS_HEARD_0;
+                val[1] = (byte)RVS_Protocol_Head.RVS_HEARD_1;
+                val[2] = (byte)RVS_ADDR.RVS_HOST;
+                val[3] = (byte)RVS_ADDR.RVS_BROADCSAT_ADDR;
+                val[4] = (byte)RVS_COMMAND.RVS_UPDATECOMMAND;
                 val[5] = 0x01;
                 val[6] = 0x00;
                 val[7] = 0x03;
@@ -1925,7 +1925,7 @@ namespace PriviNix.RadarUpdateTools
                 System.Threading.Thread.Sleep(2000);
                 if (Global.RadarID == "")
                 {
-                    canInter.Send(Global.GetDevieID, 8, 0X6E0);//获取雷达ID   
+                    canInter.Send(Global.GetDevieID, 8, (uint)CanUpdateID.E_GetDevieID);//获取雷达ID   
                     System.Threading.Thread.Sleep(2000);
                 }
 
@@ -2015,7 +2015,7 @@ namespace PriviNix.RadarUpdateTools
                         isCanOpen = true;
                     }
                     Global.SeleepWait();
-                    canInter.Send(Global.GetVersionCAN, 8, 0X200, Global.GetInstace().GetCanDeviceID().canDeviceID);
+                    canInter.Send(Global.GetVersionCAN, 8, (uint)CanBasicID.E_RadarConfiguration, Global.GetInstace().GetCanDeviceID().canDeviceID);
                 }
                 else if (Global.working == Global.WORK_MODE.Work_Model_Com)
                 {

@@ -87,9 +87,9 @@ namespace PriviNix.RadarUpdateTools.Can
                 {
                     if (radarType == "CAR150")
                     {
-                        if (msgFlag >= 0x60A && msgFlag <= 0x6FA)
+                        if (msgFlag >= (uint)CanBasicID.E_RadarStatus && msgFlag <= 0x6FA)
                         {
-                            interfacePhy.CanDeviceID = (msgFlag - 0x60A) / 16;
+                            interfacePhy.CanDeviceID = (msgFlag - (uint)CanBasicID.E_RadarStatus) / 16;
 
                             if (interfacePhy.CanDeviceID == (uint)(obj.Data[0] & 0x0F))
                             {
@@ -126,13 +126,13 @@ namespace PriviNix.RadarUpdateTools.Can
                 }
 
                 // 接收雷达发送的CAN 数据 引导程序 或 APP
-                if (msgFlag >= 0x70C && msgFlag <= 0x7FC)                
+                if (msgFlag >= (uint)CanBasicID.E_CAN1_Cluster_1 && msgFlag <= 0x7FC)                
                 {
                     // Do nothing
                 }
 
                 // releaseid + 0x400
-                else if (msgFlag == deviceId + 0x400)
+                else if (msgFlag == deviceId + (uint)CanBasicID.E_Resposed)
                 {
                     // 收到配置完成信号
                     Global.GetInstace().GetCANConfigSynchro().isCANConfigSynchro = true;
@@ -277,7 +277,7 @@ namespace PriviNix.RadarUpdateTools.Can
 
                 }
                 // releaseid + 0x200
-                else if (msgFlag == deviceId + 0x200)
+                else if (msgFlag == deviceId + (uint)CanUpdateID.E_EnterUpdate)
                 {
                     if (Global.UpdateWorking == Global.UPDATA_TYPE.ENTER_UPDATE)
                     {
@@ -288,7 +288,7 @@ namespace PriviNix.RadarUpdateTools.Can
                     }
                 }
                 // releaseid + 101
-                else if (msgFlag == deviceId + 0x101)
+                else if (msgFlag == deviceId + (uint)CanUpdateID.E_SendCSM)
                 {
                     if (Global.UpdateWorking == Global.UPDATA_TYPE.SEND_CSM)
                     {
@@ -299,7 +299,7 @@ namespace PriviNix.RadarUpdateTools.Can
                     }
                 }
                 // releaseid + 102
-                else if (msgFlag == deviceId + 0x102)
+                else if (msgFlag == deviceId + (uint)CanUpdateID.E_EraseFlash)
                 {
                     if (Global.UpdateWorking == Global.UPDATA_TYPE.ERASE_FLASH)
                     {
@@ -311,7 +311,7 @@ namespace PriviNix.RadarUpdateTools.Can
                     }
                 }
                 // releaseid + 103
-                else if (msgFlag == deviceId + 0x103)
+                else if (msgFlag == deviceId + (uint)CanUpdateID.E_SetAddress)
                 {
                     if (Global.UpdateWorking == Global.UPDATA_TYPE.WEITE_ADDRESS)
                     {
@@ -323,7 +323,7 @@ namespace PriviNix.RadarUpdateTools.Can
                     }
                 }
                 // releaseid + 104
-                else if (msgFlag == deviceId + 0x104)
+                else if (msgFlag == deviceId + (uint)CanUpdateID.E_WriteData)
                 {
                     if (Global.UpdateWorking == Global.UPDATA_TYPE.SEND_APP)
                     {
@@ -334,7 +334,7 @@ namespace PriviNix.RadarUpdateTools.Can
                     }
                 }
                 // releaseid + 109
-                else if (msgFlag == deviceId + 0x109)
+                else if (msgFlag == deviceId + (uint)CanUpdateID.E_StartUpdate)
                 {
                    if(Global.UpdateWorking == Global.UPDATA_TYPE.START_UPDATE)
                     {
@@ -345,7 +345,7 @@ namespace PriviNix.RadarUpdateTools.Can
                     }
                 }
                 // releaseid + 10A
-                else if (msgFlag == deviceId + 0x10A)
+                else if (msgFlag == deviceId + (uint)CanUpdateID.E_OverUPdate)
                 {
                     if (obj.Data[0] == 0x0F)
                     {

@@ -99,8 +99,8 @@ namespace PriviNix.RadarUpdateTools.Common
                 Console.WriteLine("input pBuf length is 0");
                 return -8;
             }
-            list.Add(0xa5);
-            list.Add(0x5a);
+            list.Add((byte)RVS_Protocol_Head.RVS_HEARD_0);
+            list.Add((byte)RVS_Protocol_Head.RVS_HEARD_1);
             list.Add(Data.srcAddr);
             list.Add(Data.dstAddr);
             list.Add(Data.command);
@@ -308,8 +308,8 @@ namespace PriviNix.RadarUpdateTools.Common
                 return -8;
             }
 
-            list.Add(0xa5);
-            list.Add(0x5a);
+            list.Add((byte)RVS_Protocol_Head.RVS_HEARD_0);
+            list.Add((byte)RVS_Protocol_Head.RVS_HEARD_1);
             list.Add((byte)RVS_ADDR.RVS_HOST);
             list.Add((byte)RVS_ADDR.RVS_BROADCSAT_ADDR);
             list.Add((byte)RVS_COMMAND.RVS_UPDATECOMMAND);
@@ -442,7 +442,7 @@ namespace PriviNix.RadarUpdateTools.Common
 
             for (count = 0; count < (len - 1); count++)
             {
-                if (pBuf[count] == 0xA5 && pBuf[count + 1] == 0x5A)
+                if (pBuf[count] == (byte)RVS_Protocol_Head.RVS_HEARD_0 && pBuf[count + 1] == (byte)RVS_Protocol_Head.RVS_HEARD_1)
                 {
                     index = count;
                     break;
