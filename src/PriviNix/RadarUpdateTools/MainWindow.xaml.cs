@@ -18,7 +18,6 @@ using PriviNix.RadarUpdateTools.Multilanguage;
 using PriviNix.RadarUpdateTools.Protocols;
 using PriviNix.RadarUpdateTools.Radar;
 using RadarUpdateTools;
-using Microsoft.VisualBasic.Devices;
 using Microsoft.Win32;
 using PriviNix.RadarUpdateTools.Common.Config;
 
@@ -180,9 +179,8 @@ namespace PriviNix.RadarUpdateTools
             {
                 FileStream fileStream = new FileStream(canHexPath, System.IO.FileMode.Open);
                 int fileLength = (int)fileStream.Length;
-                int readLen = 100;
                 byte[] readBuf = new byte[fileLength];
-                readLen = fileStream.Read(readBuf, 0, fileLength);
+                int readLen = fileStream.Read(readBuf, 0, fileLength);
                 fileStream.Close();
 
                 //数据解密 升级hex解密，rtcp.tgz也是用的这种方式进行加密
@@ -209,7 +207,6 @@ namespace PriviNix.RadarUpdateTools
                 int m = 0;
                 int pos = 0;
                 byte[] tmpBuf = new byte[structSize];
-                byte[] sendBuf1 = new byte[structSize];
                 for (m = 0; m < len;)
                 {
                     int littlePackLen = len - pos;
@@ -238,11 +235,10 @@ namespace PriviNix.RadarUpdateTools
                         int m1 = littlePackLen + 1;
                         for (; m1 < 8; m1++)
                         {
-                            tmpBuf[m1] = (byte)255;
+                            tmpBuf[m1] = 255;
                         }
                         m = pos + structSize;
-                        int c = littlePackLen;
-                        tmpBuf[0] = Global.GetSendCode(c);
+                        tmpBuf[0] = Global.GetSendCode(littlePackLen);
                         canInter.Send(tmpBuf, 8, 1, Global.GetInstace().GetCanDeviceID().canDeviceID);//发送后续命令
 
                     }
@@ -291,10 +287,6 @@ namespace PriviNix.RadarUpdateTools
                 // 8 parts.
                 if (txtFilePath.Text != "" && sArray.Length == 8)
                 {
-                    byte[] miwen = new byte[8];
-                    Array.Copy(sendCSMCode, 8, miwen, 0, 8);
-                    Array.Copy(sendCSMCode, 0, miwen, 0, 8);
-
                     startUpdateUI();
 
                     canHexPath = txtFilePath.Text;
@@ -536,9 +528,8 @@ namespace PriviNix.RadarUpdateTools
                 Console.WriteLine("进入Hex解析！");
                 FileStream fileStream = new FileStream(canHexPath, System.IO.FileMode.Open);
                 int fileLength = (int)fileStream.Length;
-                int readLen = 100;
                 byte[] readBuf = new byte[fileLength];
-                readLen = fileStream.Read(readBuf, 0, fileLength);
+                int readLen = fileStream.Read(readBuf, 0, fileLength);
 
                 //数据解密 升级hex解密，rtcp.tgz也是用的这种方式进行加密
                 Global.main_rc4_crypt(readBuf, readLen);
@@ -556,44 +547,36 @@ namespace PriviNix.RadarUpdateTools
                     // After the ':' is removed, byte 0 is the data count, bytes 1..2 the address
                     // (high, low), byte 3 the record type, and the data starts at byte 4. Any
                     // trailing checksum byte is not read.
-                    string temp1 = (str[i].Replace(":", ""));
-                    byte[] j = StringToHex(temp1);
-                    listByteData.Add(j);
+                    listByteData.Add(StringToHex(str[i].Replace(":", "")));
                 }
                 byte[] ll = new byte[4];
                 for (int i = 0; i < listByteData.Count; i++)
                 {
-                    int dataLen;
                     byte[] tmp = listByteData[i];
-                    dataLen = (tmp[0]);
-                    byte[] tmpaddre = new byte[2];
-                    tmpaddre[0] = tmp[1];
-                    tmpaddre[1] = tmp[2];
+                    int dataLen = tmp[0];
 
                     // The type is compared as a two-character lowercase hex string, for example
                     // 0x04 gives "04". Types with letters would need lowercase case labels.
                     string type = Convert.ToString(tmp[3], 16).PadLeft(2, '0');
                     //数据
                     byte[] str1 = new byte[dataLen];
-                    string abc = "";
                     for (int j = 0; j < dataLen; j++)
                     {
                         str1[j] = tmp[j + 4];
-                        abc += Convert.ToString(tmp[j + 4], 16).PadLeft(2, '0');
                     }
                     if (isStart)
                     {
                         // Address frame layout: the record address bytes come low byte first, then
                         // the extended upper bytes also low byte first, then four 0xFF bytes. This
                         // frame is sent only for the first record after a type 04 record.
-                        sendAddressBuf[0] = tmpaddre[1];
-                        sendAddressBuf[1] = tmpaddre[0];
+                        sendAddressBuf[0] = tmp[2];
+                        sendAddressBuf[1] = tmp[1];
                         sendAddressBuf[2] = ll[1];
                         sendAddressBuf[3] = ll[0];
-                        sendAddressBuf[4] = (byte)255;
-                        sendAddressBuf[5] = (byte)255;
-                        sendAddressBuf[6] = (byte)255;
-                        sendAddressBuf[7] = (byte)255;
+                        sendAddressBuf[4] = 255;
+                        sendAddressBuf[5] = 255;
+                        sendAddressBuf[6] = 255;
+                        sendAddressBuf[7] = 255;
                         if (Global.isSendWin)
                         {
                             Global.isSendWin = false;
@@ -798,7 +781,7 @@ namespace PriviNix.RadarUpdateTools
                         System.Array.Copy(buf, pos, tmpBuf, 0, littlePackLen);
                         for (int m1 = littlePackLen; m1 < 8; m1++)
                         {
-                            tmpBuf[m1] = (byte)255;
+                            tmpBuf[m1] = 255;
                         }
                         m = pos + structSize;
                     }
@@ -832,7 +815,6 @@ namespace PriviNix.RadarUpdateTools
             try
             {
                 combopBoxPort.Items.Clear();
-                Computer comport = new Computer();
                 string[] ss = SerialPort.GetPortNames();
 
                 for (int i = 0; i < ss.Length; i++)
@@ -948,9 +930,7 @@ namespace PriviNix.RadarUpdateTools
         {
             try
             {
-                char[] comName1 = null;
-                char[] passwdByte = new char[32];
-                comName1 = comName.ToCharArray();//串口名称转换
+                char[] comName1 = comName.ToCharArray();//串口名称转换
                 // The dashes are removed, so a 32-character password is passed on. Exactly 8
                 // groups are required, otherwise nothing is sent.
                 string[] sArray1 = passwdTxt.Split('-');
@@ -960,7 +940,7 @@ namespace PriviNix.RadarUpdateTools
                     passwdTxt += ss;
                 }
 
-                passwdByte = passwdTxt.ToCharArray();
+                char[] passwdByte = passwdTxt.ToCharArray();
                 if (sArray1.Length == 8)
                 {
                     if (radarConnectType == "COMB")
@@ -993,10 +973,7 @@ namespace PriviNix.RadarUpdateTools
         {
             try
             {
-                int i = 5;  // 升级下位机的
-                Global.UpdateWorking = (Global.UPDATA_TYPE)i;
-
-                Global.UpdateWorking = (Global.UPDATA_TYPE)i;
+                Global.UpdateWorking = Global.UPDATA_TYPE.SEND_APP;  // 升级下位机的
                 upgraded = RadarCAR25SDK.stm32f3xx_upgrade_file(_comName, rate, passwdByte, hexPath);
                 // START_UPDATE together with upgraded no longer 1 lets the timer report the SDK
                 // result.
@@ -1015,10 +992,7 @@ namespace PriviNix.RadarUpdateTools
             try
             {
                 //设置进入升级模式
-                int i = 5;
-                Global.UpdateWorking = (Global.UPDATA_TYPE)i;
-
-                Global.UpdateWorking = (Global.UPDATA_TYPE)i;
+                Global.UpdateWorking = Global.UPDATA_TYPE.SEND_APP;
                 upgraded = RadarSDK.upgraded_online_file(_comName, rate, passwdByte, hexPath);
 
                 Global.UpdateWorking = Global.UPDATA_TYPE.START_UPDATE;
@@ -1243,7 +1217,7 @@ namespace PriviNix.RadarUpdateTools
                 strWANHexPath = txtWANHexPath.Text;
                 // The combo text is expected as "address | ...", and only the part before '|' is
                 // used. Local and remote port are both 8100.
-                myUdpComm.Open(wanRadarcomboBox.Text.ToString().Split('|')[0].Trim(), "8100", "8100");
+                myUdpComm.Open(wanRadarcomboBox.Text.Split('|')[0].Trim(), "8100", "8100");
                 myUdpComm.CreateReceiveCommunite();
                 startUpdateUI();
 
@@ -1383,9 +1357,8 @@ namespace PriviNix.RadarUpdateTools
                 RadarProtocol radarPro = new RadarProtocol();
                 FileStream fileStream = new FileStream(strWANHexPath, System.IO.FileMode.Open);
                 int fileLength = (int)fileStream.Length;
-                int readLen = 100;
                 byte[] readBuf = new byte[fileLength];
-                readLen = fileStream.Read(readBuf, 0, fileLength);
+                int readLen = fileStream.Read(readBuf, 0, fileLength);
                 fileStream.Close();
 
                 //数据解密
@@ -1411,7 +1384,6 @@ namespace PriviNix.RadarUpdateTools
                         m = pos + sendLen;
                         pos = m;
                         upPara.dataLen = (short)sendLen;
-                        upPara.data = new byte[upPara.dataLen];
                         upPara.data = sendBuf1;
                         upPara.updateFlage = (byte)E_RVS_UPDATE.RVS_SENDDATE;
                         myUdpComm.sendLength = radarPro.rvs_FormRVSUpdatePacket(ref myUdpComm.sendBuf, upPara);
@@ -1457,7 +1429,6 @@ namespace PriviNix.RadarUpdateTools
 
 
                         upPara.dataLen = (short)littlePackLen;
-                        upPara.data = new byte[upPara.dataLen];
                         upPara.data = sendTmp1;
                         upPara.updateFlage = (byte)E_RVS_UPDATE.RVS_SENDDATE;
                         myUdpComm.sendLength = radarPro.rvs_FormRVSUpdatePacket(ref myUdpComm.sendBuf, upPara);
@@ -1872,7 +1843,6 @@ namespace PriviNix.RadarUpdateTools
             {
                 if (MessageBox.Show(StringResource.ErrorExit, StringResource.Exit, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
-                    string[] arg = new string[2];
                     Application.Current.Shutdown();
                 }
             }
@@ -1931,7 +1901,7 @@ namespace PriviNix.RadarUpdateTools
 
                 // IDs arrive as a '|'-separated string. Empty parts, such as a trailing separator,
                 // are skipped.
-                var listRadarID = Global.RadarID.ToString().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                var listRadarID = Global.RadarID.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (var item in listRadarID)
                 {
@@ -2019,8 +1989,7 @@ namespace PriviNix.RadarUpdateTools
                 }
                 else if (Global.working == Global.WORK_MODE.Work_Model_Com)
                 {
-                    char[] comName1 = null;
-                    comName1 = comName.ToCharArray();
+                    char[] comName1 = comName.ToCharArray();
                     int dWord = RadarSDK.read_user_api(comName1, rate);
 
                     // The user word packs two values into one int. Example: 513 (0x0201) gives kh
@@ -2062,7 +2031,7 @@ namespace PriviNix.RadarUpdateTools
                 // In CAN mode the version arrives asynchronously into Global.RadarVersion, so the
                 // 2 s wait gives the reply time to arrive before it is read.
                 System.Threading.Thread.Sleep(2000);
-                var radarVersion = Global.RadarVersion.ToString();
+                var radarVersion = Global.RadarVersion;
 
                 var temStr = "V_" + radarType.ToString();
 

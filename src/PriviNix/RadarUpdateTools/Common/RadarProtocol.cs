@@ -91,8 +91,6 @@ namespace PriviNix.RadarUpdateTools.Common
             List<byte> list = new List<byte>();
             int buflen = pBuf.Length;
             int len = 0;
-            int struct_len;
-            struct_len = Marshal.SizeOf(Data);
 
             if (pBuf.Length == 0)
             {
@@ -144,10 +142,7 @@ namespace PriviNix.RadarUpdateTools.Common
                     {
                         try
                         {
-                            byte[] _tmp;
-                            _tmp = new byte[Data.paramLen];
-                            _tmp = StructToBytes(Data.param);
-                            list.AddRange(_tmp);
+                            list.AddRange(StructToBytes(Data.param));
                             len = 6 + Data.paramLen;
                         }
                         catch (Exception e)
@@ -170,8 +165,7 @@ namespace PriviNix.RadarUpdateTools.Common
                         Console.WriteLine("send buffer not enough!!!");
                         return -8;
                     }
-                    rvs_PARAM_TARGET targetParam = new rvs_PARAM_TARGET();
-                    targetParam = (rvs_PARAM_TARGET)Data.param;
+                    rvs_PARAM_TARGET targetParam = (rvs_PARAM_TARGET)Data.param;
                     list.Add(targetParam.targetNum);
 
                     if (null == targetParam.targetInfo)
@@ -245,7 +239,6 @@ namespace PriviNix.RadarUpdateTools.Common
         public int rvs_FormHeartSetPacket(ref byte[] pBuf)
         {
             rvs_PARAM_HEART param = new rvs_PARAM_HEART();
-            int len = 0;
             param.time = 5;
 
             rvs_FRAME_Context data = new rvs_FRAME_Context();
@@ -255,27 +248,23 @@ namespace PriviNix.RadarUpdateTools.Common
             data.param = param;
             data.paramLen = (ushort)Marshal.SizeOf(param);
 
-            len = rvs_FormRVSPacket(ref pBuf, data, 0);
-            return len;
+            return rvs_FormRVSPacket(ref pBuf, data, 0);
 
         }
 
         public int rvs_FormGetStatusPacket(ref byte[] pBuf)
         {
-            int len = 0;
             rvs_FRAME_Context data = new rvs_FRAME_Context();
             data.srcAddr = (byte)RVS_ADDR.RVS_HOST;
             data.dstAddr = (byte)RVS_ADDR.RVS_BROADCSAT_ADDR;
             data.command = (byte)RVS_COMMAND.RVS_STATUSREADCOMMAND;
             data.param = null;
             data.paramLen = 0;
-            len = rvs_FormRVSPacket(ref pBuf, data, 0);
-            return len;
+            return rvs_FormRVSPacket(ref pBuf, data, 0);
         }
 
         public int rvs_FormRadarSoftFuncPackets(ref byte[] pBuf, ushort param)
         {
-            int len = 0;
             rvs_PARAM_SOFTFUNCSET _param = new rvs_PARAM_SOFTFUNCSET();
             rvs_FRAME_Context data = new rvs_FRAME_Context();
             data.srcAddr = (byte)RVS_ADDR.RVS_HOST;
@@ -284,9 +273,7 @@ namespace PriviNix.RadarUpdateTools.Common
             _param.softFunc = param;
             data.param = _param;
             data.paramLen = (ushort)Marshal.SizeOf(typeof(rvs_PARAM_SOFTFUNCSET));
-            len = rvs_FormRVSPacket(ref pBuf, data, 0);
-
-            return len;
+            return rvs_FormRVSPacket(ref pBuf, data, 0);
         }
 
         /// <summary>
@@ -300,7 +287,6 @@ namespace PriviNix.RadarUpdateTools.Common
             List<byte> list = new List<byte>();
             int buflen = pBuf.Length;
             int checklen = 0;
-            int paramsize = Marshal.SizeOf(param);
 
             if (pBuf.Length == 0)
             {
@@ -315,7 +301,7 @@ namespace PriviNix.RadarUpdateTools.Common
             list.Add((byte)RVS_COMMAND.RVS_UPDATECOMMAND);
 
             // For example, dataLen 1024 gives a field of 1025 = 0x0401, sent as 01 04.
-            checklen = (int)param.dataLen + 1;
+            checklen = param.dataLen + 1;
             list.Add((byte)(checklen & 0xFF));
             list.Add((byte)((checklen >> 8) & 0xFF));
 
@@ -361,27 +347,23 @@ namespace PriviNix.RadarUpdateTools.Common
 
         public int rvs_FormAreaRulePacket(ref byte[] pBuf)
         {
-            int len = 0;
-            return len;
+            return 0;
         }
 
         public int rvs_FormOpenPacket(ref byte[] pBuf)
         {
-            int len = 1;
-            return len;
+            return 1;
         }
 
         public int rvs_FormsaveAllRadarParam(ref byte[] pBuf)
         {
-            int len = 0;
             rvs_FRAME_Context data = new rvs_FRAME_Context();
             data.srcAddr = (byte)RVS_ADDR.RVS_HOST;
             data.dstAddr = (byte)RVS_ADDR.RVS_BROADCSAT_ADDR;
             data.command = (byte)RVS_COMMAND.RVS_SAVEPARACOMMAND;
             data.param = null;
             data.paramLen = 0;
-            len = rvs_FormRVSPacket(ref pBuf, data, 0);
-            return len;
+            return rvs_FormRVSPacket(ref pBuf, data, 0);
         }
 
         /// <summary>
@@ -389,7 +371,6 @@ namespace PriviNix.RadarUpdateTools.Common
         /// </summary>
         public int rvs_FormSaveDataPacket(ref byte[] pBuf, ST_savaData st_SaveData)
         {
-            int len = 0;
             rvs_PARAM_SAVEDATA param = new rvs_PARAM_SAVEDATA();
             rvs_FRAME_Context data = new rvs_FRAME_Context();
 
@@ -426,8 +407,7 @@ namespace PriviNix.RadarUpdateTools.Common
 
             data.param = param;
             data.paramLen = (ushort)Marshal.SizeOf(typeof(rvs_PARAM_SAVEDATA));
-            len = rvs_FormRVSPacket(ref pBuf, data, 0);
-            return len;
+            return rvs_FormRVSPacket(ref pBuf, data, 0);
         }
 
         /// <summary>
@@ -510,7 +490,7 @@ namespace PriviNix.RadarUpdateTools.Common
                 data |= 0x80;
             }
             data |= value;
-            return (int)data;
+            return data;
         }
 
         /// <summary>

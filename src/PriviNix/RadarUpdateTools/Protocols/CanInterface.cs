@@ -265,8 +265,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
             {
                 if (m_bOpen == 1)
                 {
-                    UInt32 res = 0;
-                    res = VCI_ResetCAN(m_devtype, m_devIndex, m_canIndex);
+                    UInt32 res = VCI_ResetCAN(m_devtype, m_devIndex, m_canIndex);
                     if (res == 1)
                     {
                         m_bOpen = 0;
@@ -282,8 +281,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
         /// </summary>
         public int Recv(ref byte[] buffer, int offset, int count)
         {
-            UInt32 res = 0;
-            res = VCI_GetReceiveNum(m_devtype, m_devIndex, m_canIndex);
+            UInt32 res = VCI_GetReceiveNum(m_devtype, m_devIndex, m_canIndex);
             if (res == 0)
             {
                 return -1;
@@ -334,11 +332,10 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 c_ilgLog.Info("buffer is null");
                 return -1;
             }
-            UInt32 res = 0;
             VCI_CAN_OBJ obj = new VCI_CAN_OBJ();
-            obj.SendType = (byte)0x0;
-            obj.RemoteFlag = (byte)0x0;
-            obj.ExternFlag = (byte)0x0;
+            obj.SendType = 0;
+            obj.RemoteFlag = 0;
+            obj.ExternFlag = 0;
             obj.ID = sendCode + canId;
             for (uint n = 0; n < count; n++)
 
@@ -346,7 +343,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 obj.Data[n] = buffer[n];
             }
             obj.DataLen = (byte)count;
-            res = VCI_Transmit(m_devtype, m_devIndex, m_canIndex, ref obj, 1);
+            UInt32 res = VCI_Transmit(m_devtype, m_devIndex, m_canIndex, ref obj, 1);
             if (0 == res)
             {
                 return -1;
@@ -368,18 +365,17 @@ namespace PriviNix.RadarUpdateTools.Protocols
                 c_ilgLog.Info("buffer is null");
                 return -1;
             }
-            UInt32 res = 0;
             VCI_CAN_OBJ obj = new VCI_CAN_OBJ();
-            obj.SendType = (byte)0x0;
-            obj.RemoteFlag = (byte)0x0;
-            obj.ExternFlag = (byte)0x0;
+            obj.SendType = 0;
+            obj.RemoteFlag = 0;
+            obj.ExternFlag = 0;
             obj.ID = sendCode;
             for (uint n = 0; n < count; n++)
             {
                 obj.Data[n] = buffer[n];
             }
             obj.DataLen = (byte)count;
-            res = VCI_Transmit(m_devtype, m_devIndex, m_canIndex, ref obj, 1);
+            UInt32 res = VCI_Transmit(m_devtype, m_devIndex, m_canIndex, ref obj, 1);
             if (0 == res)
             {
                 return -1;
@@ -392,8 +388,7 @@ namespace PriviNix.RadarUpdateTools.Protocols
         /// </summary>
         private unsafe void printRecv(VCI_CAN_OBJ obj)
         {
-            string str = "";
-            str = "接收到数据: ";
+            string str = "接收到数据: ";
             str += "  帧ID:0x" + System.Convert.ToString((int)obj.ID, 16);
             str += "  帧格式:";
 
