@@ -31,7 +31,7 @@ namespace PriviNix.RadarUpdateTools
         #region 私有变量
 
         private static readonly ILog c_ilgLog = LogManager.GetLogger(typeof(MainWindow));
-        private System.Timers.Timer datAnalystTime = new System.Timers.Timer();
+        private System.Timers.Timer updateTimer = new System.Timers.Timer();
 
         private char[] hexPath;
         private int rate;
@@ -151,7 +151,7 @@ namespace PriviNix.RadarUpdateTools
                         upgraded = -16;
                     }
                     RadarSDK.UpdateError(upgraded);
-                    datAnalystTime.Stop();
+                    updateTimer.Stop();
                     detectionTime = 0;
                     upgraded = 1;
                     resetUI();
@@ -165,7 +165,7 @@ namespace PriviNix.RadarUpdateTools
             {
                 upgraded = -8;
                 RadarSDK.UpdateError(upgraded);
-                datAnalystTime.Stop();
+                updateTimer.Stop();
                 detectionTime = 0;
                 upgraded = 1;
                 resetUI();
@@ -315,13 +315,13 @@ namespace PriviNix.RadarUpdateTools
                             };
                             thread.Start();
                         }
-                        datAnalystTime.Start();
+                        updateTimer.Start();
                     }
                     else
                     {
                         upgraded = -7;
                         RadarSDK.UpdateError(upgraded);
-                        datAnalystTime.Stop();
+                        updateTimer.Stop();
                         detectionTime = 0;
                         upgraded = 1;
                         resetUI();
@@ -335,7 +335,7 @@ namespace PriviNix.RadarUpdateTools
             }
             catch (Exception ex)
             {
-                datAnalystTime.Stop();
+                updateTimer.Stop();
                 detectionTime = 0;
                 upgraded = 1;
                 resetUI();
@@ -498,7 +498,7 @@ namespace PriviNix.RadarUpdateTools
                 if (failed)
                 {
                     RadarSDK.UpdateError(upgraded);
-                    datAnalystTime.Stop();
+                    updateTimer.Stop();
                     detectionTime = 0;
                     upgraded = 1;
                     resetUI();
@@ -509,7 +509,7 @@ namespace PriviNix.RadarUpdateTools
             {
                 upgraded = -8;
                 RadarSDK.UpdateError(upgraded);
-                datAnalystTime.Stop();
+                updateTimer.Stop();
                 detectionTime = 0;
                 upgraded = 1;
                 resetUI();
@@ -535,44 +535,44 @@ namespace PriviNix.RadarUpdateTools
                 Global.main_rc4_crypt(readBuf, readLen);
 
                 //字符串转换
-                string valueA = Encoding.Default.GetString(readBuf).Replace("\r\n", "|");
-                string[] str = valueA.Split('|');
+                string text = Encoding.Default.GetString(readBuf).Replace("\r\n", "|");
+                string[] lines = text.Split('|');
                 fileStream.Close();
 
                 //分包处理  格式转换 HEX 10 1000 00 A500BFFC241C0
                 listByteData = new List<byte[]>();
                 // The text after the last CRLF is never a record. Stopping at Length - 1 skips it.
-                for (int i = 0; i < str.Length - 1; i++)
+                for (int i = 0; i < lines.Length - 1; i++)
                 {
                     // After the ':' is removed, byte 0 is the data count, bytes 1..2 the address
                     // (high, low), byte 3 the record type, and the data starts at byte 4. Any
                     // trailing checksum byte is not read.
-                    listByteData.Add(StringToHex(str[i].Replace(":", "")));
+                    listByteData.Add(StringToHex(lines[i].Replace(":", "")));
                 }
-                byte[] ll = new byte[4];
+                byte[] address = new byte[4];
                 for (int i = 0; i < listByteData.Count; i++)
                 {
-                    byte[] tmp = listByteData[i];
-                    int dataLen = tmp[0];
+                    byte[] record = listByteData[i];
+                    int dataLen = record[0];
 
                     // The type is compared as a two-character lowercase hex string, for example
                     // 0x04 gives "04". Types with letters would need lowercase case labels.
-                    string type = Convert.ToString(tmp[3], 16).PadLeft(2, '0');
+                    string type = Convert.ToString(record[3], 16).PadLeft(2, '0');
                     //数据
-                    byte[] str1 = new byte[dataLen];
+                    byte[] data = new byte[dataLen];
                     for (int j = 0; j < dataLen; j++)
                     {
-                        str1[j] = tmp[j + 4];
+                        data[j] = record[j + 4];
                     }
                     if (isStart)
                     {
                         // Address frame layout: the record address bytes come low byte first, then
                         // the extended upper bytes also low byte first, then four 0xFF bytes. This
                         // frame is sent only for the first record after a type 04 record.
-                        sendAddressBuf[0] = tmp[2];
-                        sendAddressBuf[1] = tmp[1];
-                        sendAddressBuf[2] = ll[1];
-                        sendAddressBuf[3] = ll[0];
+                        sendAddressBuf[0] = record[2];
+                        sendAddressBuf[1] = record[1];
+                        sendAddressBuf[2] = address[1];
+                        sendAddressBuf[3] = address[0];
                         sendAddressBuf[4] = 255;
                         sendAddressBuf[5] = 255;
                         sendAddressBuf[6] = 255;
@@ -595,32 +595,32 @@ namespace PriviNix.RadarUpdateTools
                             // segment send only the shortened address update.
                             if (isStart)
                             {
-                                sendPacket(str1, str1.Length);
+                                sendPacket(data, data.Length);
 
                                 isStart = false;
-                                ll[2] = tmp[1];
-                                ll[3] = tmp[2];
+                                address[2] = record[1];
+                                address[3] = record[2];
                                 // Address bookkeeping after the first data record of a segment.
-                                // ll[0..1] hold the upper 16 bits from the last type 04 record,
-                                // and ll[2..3] take this record's 16-bit address. The data byte
+                                // address[0..1] hold the upper 16 bits from the last type 04 record,
+                                // and address[2..3] take this record's 16-bit address. The data byte
                                 // count is halved before it is added, so the address moves on by
-                                // half the bytes sent. Example: ll = 00 01, record address 0x2000,
+                                // half the bytes sent. Example: address = 00 01, record address 0x2000,
                                 // count 0x10 gives 0x00012000 + 8 = 0x00012008, which is stored
-                                // back into ll as four bytes.
-                                int temp2 = (ll[0] << 24) + (ll[1] << 16) + (ll[2] << 8) + ll[3] + tmp[0] / 2;
-                                ll = StringToHex(Convert.ToString(temp2, 16).PadLeft(8, '0'));
+                                // back into address as four bytes.
+                                int nextAddress = (address[0] << 24) + (address[1] << 16) + (address[2] << 8) + address[3] + record[0] / 2;
+                                address = StringToHex(Convert.ToString(nextAddress, 16).PadLeft(8, '0'));
                             }
                             else
                             {
-                                // Combines the stored upper 16 bits (ll[0], ll[1]) with this
+                                // Combines the stored upper 16 bits (address[0], address[1]) with this
                                 // record's own 16-bit address. This value is used only to advance
-                                // ll after the record is sent.
-                                int nextAddress = (ll[0] << 24) + (ll[1] << 16) + (tmp[1] << 8) + tmp[2];
+                                // address after the record is sent.
+                                int recordAddress = (address[0] << 24) + (address[1] << 16) + (record[1] << 8) + record[2];
                                 // Only the low address bytes change between records. Bytes 2..7 of
                                 // sendAddressBuf keep the upper address and 0xFF padding written
                                 // by the isStart branch.
-                                sendAddressBuf[0] = tmp[2];
-                                sendAddressBuf[1] = tmp[1];
+                                sendAddressBuf[0] = record[2];
+                                sendAddressBuf[1] = record[1];
                                 if (Global.isSendWin)
                                 {
                                     Global.isSendWin = false;
@@ -628,15 +628,15 @@ namespace PriviNix.RadarUpdateTools
 
                                     canInter.Send(sendAddressBuf, 8, (uint)CanUpdateID.E_SetAddress);
                                     Global.SeleepWait();
-                                    sendPacket(str1, str1.Length);
+                                    sendPacket(data, data.Length);
                                 }
                                 else return false;
-                                // Same rule as the first record, but built from nextAddress.
-                                // Example: ll upper = 00 01, record address 0x2010, count 0x10
-                                // gives 0x00012010 + 8 = 0x00012018. PadLeft(8) keeps ll at
-                                // exactly four bytes, so ll[0] and ll[1] stay valid for the next
+                                // Same rule as the first record, but built from recordAddress.
+                                // Example: address upper = 00 01, record address 0x2010, count 0x10
+                                // gives 0x00012010 + 8 = 0x00012018. PadLeft(8) keeps address at
+                                // exactly four bytes, so address[0] and address[1] stay valid for the next
                                 // record.
-                                ll = StringToHex(Convert.ToString(nextAddress + tmp[0] / 2, 16).PadLeft(8, '0'));
+                                address = StringToHex(Convert.ToString(recordAddress + record[0] / 2, 16).PadLeft(8, '0'));
                             }
                             break;
                         // An end-of-file record ends the transfer at once and reports success.
@@ -653,11 +653,11 @@ namespace PriviNix.RadarUpdateTools
                             break;
                         case "04":
                             // A type 04 record starts a new 64K segment. isStart makes the next
-                            // record send a full address frame, and ll[0..1] take the two data
+                            // record send a full address frame, and address[0..1] take the two data
                             // bytes of this record as the upper address.
                             isStart = true;
-                            ll[0] = tmp[4];
-                            ll[1] = tmp[5];
+                            address[0] = record[4];
+                            address[1] = record[5];
                             Console.WriteLine("数据类型(04):用来标识扩展线性地址的记录");//扩展地址的记录格式与扩展段地址的记录格式相似 0x04H行定义了Flash空间中用于程序存储区的 一个64K页的基地址,这个64K页包含了下两个记录中的数据字段。0x05H行定义了用于32位微处理地址 的执行起始地址,下面四个字节的数值应装入EIP寄存器中
                             break;
                         case "05":
@@ -912,7 +912,7 @@ namespace PriviNix.RadarUpdateTools
                         Priority = ThreadPriority.Highest
                     };
                     thread.Start();
-                    datAnalystTime.Start();
+                    updateTimer.Start();
                 }
                 else
                 {
@@ -954,7 +954,7 @@ namespace PriviNix.RadarUpdateTools
                 else
                 {
                     MessageBox.Show(StringResource.ErrorPassword);
-                    datAnalystTime.Stop();
+                    updateTimer.Stop();
                     detectionTime = 0;
                     resetUI();
                 }
@@ -1073,12 +1073,12 @@ namespace PriviNix.RadarUpdateTools
                 if (isFirstStart == true)
                 {
                     isFirstStart = false;
-                    datAnalystTime.Enabled = false;
-                    datAnalystTime.Interval = 1000;
+                    updateTimer.Enabled = false;
+                    updateTimer.Interval = 1000;
 
                     // The Elapsed handler is attached only once. isFirstStart guards against the
                     // handler being doubled if initTime runs again.
-                    datAnalystTime.Elapsed += new ElapsedEventHandler(timesTimerElapsed);
+                    updateTimer.Elapsed += new ElapsedEventHandler(timesTimerElapsed);
                 }
             }
             catch (Exception ee)
@@ -1111,7 +1111,7 @@ namespace PriviNix.RadarUpdateTools
                 // back to 1 so the next tick does not report it again.
                 if ((upgraded != 1) && Global.UpdateWorking == Global.UPDATA_TYPE.START_UPDATE)
                 {
-                    datAnalystTime.Stop();
+                    updateTimer.Stop();
                     // A value of 60 marks completion, but resetUI then sets the bar back to 0 at
                     // once.
                     progressBarValue = 60;
@@ -1127,7 +1127,7 @@ namespace PriviNix.RadarUpdateTools
                 if (detectionTime > 480)
                 {
                     upgraded = 1;
-                    datAnalystTime.Stop();
+                    updateTimer.Stop();
                     detectionTime = 0;
                     resetUI();
                     MessageBox.Show(StringResource.ErrorFailed);
@@ -1228,13 +1228,13 @@ namespace PriviNix.RadarUpdateTools
                     Priority = ThreadPriority.Highest
                 };
                 thread.Start();
-                datAnalystTime.Start();
+                updateTimer.Start();
             }
             catch (Exception ex)
             {
                 upgraded = -7;
                 RadarSDK.UpdateError(upgraded);
-                datAnalystTime.Stop();
+                updateTimer.Stop();
                 detectionTime = 0;
                 upgraded = 1;
                 resetUI();
@@ -1291,7 +1291,7 @@ namespace PriviNix.RadarUpdateTools
                 if (failed)
                 {
                     RadarSDK.UpdateError(upgraded);
-                    datAnalystTime.Stop();
+                    updateTimer.Stop();
                     detectionTime = 0;
                     upgraded = 1;
                     resetUI();
@@ -1467,7 +1467,7 @@ namespace PriviNix.RadarUpdateTools
             byte[] val = new byte[16];
             rvs_PARAM_UPDATE upPara = new rvs_PARAM_UPDATE(); //3 数据校验命令
             RadarProtocol radarPro = new RadarProtocol();
-            GetMD5HashFromFile(ref val, strWANHexPath);
+            GetCheckCode(ref val, strWANHexPath);
             upPara.updateFlage = (byte)E_RVS_UPDATE.RVS_SENDCHECKCODE; //数据校验命令
             upPara.dataLen = (short)val.Length;
             upPara.data = val;
@@ -1536,7 +1536,7 @@ namespace PriviNix.RadarUpdateTools
         }
 
         //校验码
-        private static bool GetMD5HashFromFile(ref byte[] val, string fileName)
+        private static bool GetCheckCode(ref byte[] val, string fileName)
         {
             try
             {
@@ -2037,7 +2037,7 @@ namespace PriviNix.RadarUpdateTools
 
                 var tempConfite = ConfigImpl.getConfigProperties(temStr);
                 //当前的雷达的最小的一个版本
-                int intRadarVersion = 100;
+                int intMinRadarVersion = 100;
                 // The V_<type> entry holds one minimum for all links, or "CAN|other", or
                 // "CAN|COM|WAN". Example: "120|115|110" on COM gives 115.
                 var TempRadarVersions = tempConfite.Split('|');
@@ -2045,20 +2045,20 @@ namespace PriviNix.RadarUpdateTools
                 {
                     if (TempRadarVersions.Length == 1)
                     {
-                        intRadarVersion = int.Parse(ConfigImpl.getConfigProperties(temStr).Trim());
+                        intMinRadarVersion = int.Parse(ConfigImpl.getConfigProperties(temStr).Trim());
                     }
                     else if (TempRadarVersions.Length == 2)
                     {
                         switch (Global.working)
                         {
                             case Global.WORK_MODE.Work_Model_Can:
-                                intRadarVersion = int.Parse(TempRadarVersions[0]);
+                                intMinRadarVersion = int.Parse(TempRadarVersions[0]);
                                 break;
                             case Global.WORK_MODE.Work_Model_Com:
-                                intRadarVersion = int.Parse(TempRadarVersions[1]);
+                                intMinRadarVersion = int.Parse(TempRadarVersions[1]);
                                 break;
                             case Global.WORK_MODE.Work_Model_Udp:
-                                intRadarVersion = int.Parse(TempRadarVersions[1]);
+                                intMinRadarVersion = int.Parse(TempRadarVersions[1]);
                                 break;
                         }
                     }
@@ -2067,13 +2067,13 @@ namespace PriviNix.RadarUpdateTools
                         switch (Global.working)
                         {
                             case Global.WORK_MODE.Work_Model_Can:
-                                intRadarVersion = int.Parse(TempRadarVersions[0]);
+                                intMinRadarVersion = int.Parse(TempRadarVersions[0]);
                                 break;
                             case Global.WORK_MODE.Work_Model_Com:
-                                intRadarVersion = int.Parse(TempRadarVersions[1]);
+                                intMinRadarVersion = int.Parse(TempRadarVersions[1]);
                                 break;
                             case Global.WORK_MODE.Work_Model_Udp:
-                                intRadarVersion = int.Parse(TempRadarVersions[2]);
+                                intMinRadarVersion = int.Parse(TempRadarVersions[2]);
                                 break;
                         }
                     }
@@ -2083,8 +2083,8 @@ namespace PriviNix.RadarUpdateTools
                     MessageBox.Show(StringResource.ErrorMin);
                 }
 
-                //获取配置文件的最小版本
-                int intComfigRadarVersion = 100;
+                //雷达读出的版本
+                int intReadRadarVersion = 100;
                 string RadarVersion = Global.RadarVersion;
                 string[] RadarVersions = null;
                 //获取的版本大于 配置文件的 版本小于1.9 版本无法识别
@@ -2097,7 +2097,7 @@ namespace PriviNix.RadarUpdateTools
                     // Folds a three-part version into one number. Example: "1.2.3" gives 123. Any
                     // other part count keeps 100, and a part of 10 or more overlaps the next
                     // digit.
-                    intComfigRadarVersion = int.Parse(RadarVersions[0]) * 100 + int.Parse(RadarVersions[1]) * 10 + int.Parse(RadarVersions[2]);
+                    intReadRadarVersion = int.Parse(RadarVersions[0]) * 100 + int.Parse(RadarVersions[1]) * 10 + int.Parse(RadarVersions[2]);
                 }
 
                 //比较版本与界面显示的雷达的ID号
@@ -2175,7 +2175,7 @@ namespace PriviNix.RadarUpdateTools
                         // The version is green when it is at or above the configured minimum,
                         // otherwise red with a warning. Only the cross-thread branch does this
                         // check, and GetRadarVersion always runs on a worker thread.
-                        if (intComfigRadarVersion >= intRadarVersion)
+                        if (intReadRadarVersion >= intMinRadarVersion)
                         {
                             lbVersion.Foreground = new SolidColorBrush(Colors.Green);
                         }

@@ -176,14 +176,14 @@ namespace PriviNix.RadarUpdateTools.Common
 
                     try
                     {
-                        int len_1 = Marshal.SizeOf(typeof(rvs_TARGET_INFO)) * targetParam.targetNum;
+                        int targetBytes = Marshal.SizeOf(typeof(rvs_TARGET_INFO)) * targetParam.targetNum;
 
                         for (int i = 0; i < targetParam.targetNum; i++)
                         {
                             list.AddRange(StructToBytes(targetParam.targetInfo[i]));
                         }
 
-                        len = 7 + len_1;
+                        len = 7 + targetBytes;
                     }
                     catch (Exception e)
                     {
