@@ -320,35 +320,9 @@ namespace PriviNix.RadarUpdateTools.Protocols
         /// success and -1 when closed, buffer is null or shorter than count, count exceeds 8 or the
         /// transmit fails.
         /// </summary>
-        public unsafe int Send(byte[] buffer, int count, uint sendCode, uint canId)
+        public int Send(byte[] buffer, int count, uint sendCode, uint canId)
         {
-            if (0 == m_bOpen)
-            {
-                c_ilgLog.Info("inter open fail");
-                return -1;
-            }
-            if (buffer == null || count > 8 || buffer.Length < count)
-            {
-                c_ilgLog.Info("buffer is null");
-                return -1;
-            }
-            VCI_CAN_OBJ obj = new VCI_CAN_OBJ();
-            obj.SendType = 0;
-            obj.RemoteFlag = 0;
-            obj.ExternFlag = 0;
-            obj.ID = sendCode + canId;
-            for (uint n = 0; n < count; n++)
-
-            {
-                obj.Data[n] = buffer[n];
-            }
-            obj.DataLen = (byte)count;
-            UInt32 res = VCI_Transmit(m_devtype, m_devIndex, m_canIndex, ref obj, 1);
-            if (0 == res)
-            {
-                return -1;
-            }
-            return 0;
+            return Send(buffer, count, sendCode + canId);
         }
         /// <summary>
         /// Same as the other overload but uses sendCode directly as the frame ID.
