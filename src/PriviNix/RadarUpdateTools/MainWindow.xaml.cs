@@ -1905,30 +1905,23 @@ namespace PriviNix.RadarUpdateTools
 
                 foreach (var item in listRadarID)
                 {
-                    if (string.IsNullOrEmpty(item))
-                    {
+                    // Shows the received ID divided by 16 (integer division). Example: 80 is
+                    // shown as "5". A non-numeric part throws and ends the whole lookup
+                    // through the catch.
+                    var radarid1 = (int.Parse(item) / 16).ToString();
 
-                    }
-                    else
+                    if (!this.Dispatcher.Thread.Equals(Thread.CurrentThread))
                     {
-                        // Shows the received ID divided by 16 (integer division). Example: 80 is
-                        // shown as "5". A non-numeric part throws and ends the whole lookup
-                        // through the catch.
-                        var radarid1 = (int.Parse(item) / 16).ToString();
-
-                        if (!this.Dispatcher.Thread.Equals(Thread.CurrentThread))
-                        {
-                            comBoxGetRadarType.Dispatcher.Invoke(new Action(() =>
-                            {
-                                comBoxGetRadarType.Items.Add(radarid1);
-                                comBoxGetRadarType.Text = radarid1;
-                            }));
-                        }
-                        else
+                        comBoxGetRadarType.Dispatcher.Invoke(new Action(() =>
                         {
                             comBoxGetRadarType.Items.Add(radarid1);
                             comBoxGetRadarType.Text = radarid1;
-                        }
+                        }));
+                    }
+                    else
+                    {
+                        comBoxGetRadarType.Items.Add(radarid1);
+                        comBoxGetRadarType.Text = radarid1;
                     }
                 }
                 if (!this.Dispatcher.Thread.Equals(Thread.CurrentThread))
